@@ -11,7 +11,7 @@ namespace CaltaRix.Utility
     /// points are polar-centred on the sensor at (0,0), and screen points are WPF coordinates with
     /// Y pointing down.
     /// </summary>
-    class MathHelper
+    static class MathHelper
     {
         /// <summary>
         /// Tolerance in degrees used by IsPointOnLine. Other checks here use their own literals
@@ -250,7 +250,7 @@ namespace CaltaRix.Utility
         }
 
         //将物理坐标点转为屏幕坐标点，但原点始终在界面中心，先根据屏幕朝向角度旋转坐标，再坐标系平移
-        public static System.Windows.Point PhysicPointToScreenPoint(System.Windows.Point phyPoint, Point center, double rotateAngle, double scale)
+        public static System.Windows.Point PhysicPointToScreenPoint(this System.Windows.Point phyPoint, Point center, double rotateAngle, double scale)
         {
             rotateAngle = NormolizeAngle(rotateAngle);
             //转为Math点
@@ -287,7 +287,7 @@ namespace CaltaRix.Utility
             return pt;
         }
 
-        public static Rect PhysicRectToScrennRect(Rect phyRect, Point center, double rotateAngle, double scale)
+        public static Rect PhysicRectToScrennRect(this Rect phyRect, Point center, double rotateAngle, double scale)
         {
             // Rotation turns an axis-aligned physical rectangle into a tilted one, so the result
             // is the bounding box of all four mapped corners.
@@ -300,7 +300,7 @@ namespace CaltaRix.Utility
         }
 
         //将屏幕坐标转为物理坐标，但原点始终在界面中心，坐标系平移，再根据屏幕朝向角度旋转坐标
-        public static System.Windows.Point ScreenPointToPhysicPoint(System.Windows.Point srnPoint, Point center, double rotateAngle, double scale)
+        public static System.Windows.Point ScreenPointToPhysicPoint(this System.Windows.Point srnPoint, Point center, double rotateAngle, double scale)
         {
             rotateAngle = NormolizeAngle(rotateAngle);
             //转为Math点
@@ -321,7 +321,7 @@ namespace CaltaRix.Utility
             return pt;
         }
 
-        public static int GetRadialDistanceOfPoint(System.Windows.Point point)
+        public static int GetRadialDistanceOfPoint(this System.Windows.Point point)
         {
             // The radius is rounded to the nearest integer.
             return (int)Math.Round(Math.Sqrt(point.X * point.X + point.Y * point.Y));
@@ -351,13 +351,13 @@ namespace CaltaRix.Utility
             return aidPoint;
         }
 
-        public static AidPoint ScreenPointToAmendedAidPoint(System.Windows.Point srnPoint, Point center, double rotateAngle, double scale, double angularResolution, double startAngle, double endAngle, double maxRadialDistance)
+        public static AidPoint ScreenPointToAmendedAidPoint(this System.Windows.Point srnPoint, Point center, double rotateAngle, double scale, double angularResolution, double startAngle, double endAngle, double maxRadialDistance)
         {
             System.Windows.Point phyPoint = ScreenPointToPhysicPoint(srnPoint, center, rotateAngle, scale);
             return PhysicPointToAmendedAidPoint(phyPoint, angularResolution, startAngle, endAngle, maxRadialDistance);
         }
 
-        public static AidPoint PhysicPointToAidPoint(System.Windows.Point phyPoint, double angularResolution, double startAngle)
+        public static AidPoint PhysicPointToAidPoint(this System.Windows.Point phyPoint, double angularResolution, double startAngle)
         {
             AidPoint aidPoint = new AidPoint();
             int index = GetAngleIndexOfPhysicPoint(phyPoint, angularResolution, startAngle);
@@ -370,7 +370,7 @@ namespace CaltaRix.Utility
             return aidPoint;
         }
 
-        public static AidPoint ScreenPointToAidPoint(System.Windows.Point srnPoint, Point center, double rotateAngle, double scale, double angularResolution, double startAngle)
+        public static AidPoint ScreenPointToAidPoint(this System.Windows.Point srnPoint, Point center, double rotateAngle, double scale, double angularResolution, double startAngle)
         {
             System.Windows.Point phyPoint = ScreenPointToPhysicPoint(srnPoint, center, rotateAngle, scale);
             return PhysicPointToAidPoint(phyPoint, angularResolution, startAngle);
