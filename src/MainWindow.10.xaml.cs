@@ -13,7 +13,6 @@ using System.Net.Sockets;
 using Microsoft.Win32;
 using System.Text.RegularExpressions;
 using System.Windows.Controls.Primitives;
-using Qjkh_GoldIngot;
 namespace CaltaRix
 {
     /// <summary>

@@ -93,7 +93,7 @@ namespace CaltaRix
             }
 
             //通过ps.ModelNumber确定其它初始化策略.
-            if (ps.ModelNumber == "CALTAVEL-15CE" || ps.ModelNumber == "CALTAVEL-25CE")
+            if (ps.ModelNumber == "YB27-15CE" || ps.ModelNumber == "YB27-25CE")
             {
                 motorSpeeds.Add(new MotorSpeedPar(8));
                 // cmuMode is 0 for the CE, CD, HE and HD models, and 1 for CS, CR, HS and any
@@ -102,32 +102,32 @@ namespace CaltaRix
                 cmbMotorSpeed.ItemsSource = motorSpeeds;
                 cmbAngleResolution.ItemsSource = angleResolutuions;
             }
-            else if (ps.ModelNumber == "CALTAVEL-15CD" || ps.ModelNumber == "CALTAVEL-25CD")
+            else if (ps.ModelNumber == "YB27-15CD" || ps.ModelNumber == "YB27-25CD")
             {
                 cmuMode = 0;
                 editFsIndex = 0;
             }
-            else if (ps.ModelNumber == "CALTAVEL-15CS" || ps.ModelNumber == "CALTAVEL-25CS")
+            else if (ps.ModelNumber == "YB27-15CS" || ps.ModelNumber == "YB27-25CS")
             {
                 cmuMode = 1;
                 editFsIndex = 0;
             }
-            else if (ps.ModelNumber == "CALTAVEL-15CR" || ps.ModelNumber == "CALTAVEL-25CR")
+            else if (ps.ModelNumber == "YB27-15CR" || ps.ModelNumber == "YB27-25CR")
             {
                 cmuMode = 1;
             }
-            else if (ps.ModelNumber == "CALTAVEL-25HE" || ps.ModelNumber == "CALTAVEL-35HE" || ps.ModelNumber == "CALTAVEL-40HE")
+            else if (ps.ModelNumber == "YB27-25HE" || ps.ModelNumber == "YB27-35HE" || ps.ModelNumber == "YB27-40HE")
             {
                 motorSpeeds.Add(new MotorSpeedPar(8));
                 cmuMode = 0;
             }
-            else if (ps.ModelNumber == "CALTAVEL-25HD" || ps.ModelNumber == "CALTAVEL-35HD" || ps.ModelNumber == "CALTAVEL-40HD")
+            else if (ps.ModelNumber == "YB27-25HD" || ps.ModelNumber == "YB27-35HD" || ps.ModelNumber == "YB27-40HD")
             {
                 motorSpeeds.Add(new MotorSpeedPar(8));
                 cmuMode = 0;
                 editFsIndex = 0;
             }
-            else if (ps.ModelNumber == "CALTAVEL-25HS" || ps.ModelNumber == "CALTAVEL-35HS" || ps.ModelNumber == "CALTAVEL-40HS")
+            else if (ps.ModelNumber == "YB27-25HS" || ps.ModelNumber == "YB27-35HS" || ps.ModelNumber == "YB27-40HS")
             {
                 motorSpeeds.Add(new MotorSpeedPar(8));
                 cmuMode = 1;
@@ -197,37 +197,37 @@ namespace CaltaRix
         {
             //------绑定控件源-------
             //电机转速和角分辨率绑定
-            if (ps.ModelNumber == "CALTAVEL-15CE" || ps.ModelNumber == "CALTAVEL-25CE" || ps.ModelNumber == "CALTAVEL-40CE")
+            if (ps.ModelNumber == "YB27-15CE" || ps.ModelNumber == "YB27-25CE" || ps.ModelNumber == "YB27-40CE")
             {
                 cmbMotorSpeed.ItemsSource = motorSpeeds;
                 cmbAngleResolution.ItemsSource = angleResolutuions;
             }
-            else if (ps.ModelNumber == "CALTAVEL-15CD" || ps.ModelNumber == "CALTAVEL-25CD")
+            else if (ps.ModelNumber == "YB27-15CD" || ps.ModelNumber == "YB27-25CD")
             {
                 cmbMotorSpeed.ItemsSource = motorSpeeds;
                 cmbAngleResolution.ItemsSource = angleResolutuions;
             }
-            else if (ps.ModelNumber == "CALTAVEL-15CS" || ps.ModelNumber == "CALTAVEL-25CS")
+            else if (ps.ModelNumber == "YB27-15CS" || ps.ModelNumber == "YB27-25CS")
             {
                 cmbMotorSpeed.ItemsSource = motorSpeeds;
                 cmbAngleResolution.ItemsSource = angleResolutuions;
             }
-            else if (ps.ModelNumber == "CALTAVEL-15CR" || ps.ModelNumber == "CALTAVEL-25CR")
+            else if (ps.ModelNumber == "YB27-15CR" || ps.ModelNumber == "YB27-25CR")
             {
                 cmbMotorSpeed.ItemsSource = motorSpeeds232;
                 cmbAngleResolution.ItemsSource = angleResolutuions232;
             }
-            else if (ps.ModelNumber == "CALTAVEL-25HE" || ps.ModelNumber == "CALTAVEL-35HE" || ps.ModelNumber == "CALTAVEL-40HE")
+            else if (ps.ModelNumber == "YB27-25HE" || ps.ModelNumber == "YB27-35HE" || ps.ModelNumber == "YB27-40HE")
             {
                 cmbMotorSpeed.ItemsSource = motorSpeeds;
                 cmbAngleResolution.ItemsSource = angleResolutuions;
             }
-            else if (ps.ModelNumber == "CALTAVEL-25HD" || ps.ModelNumber == "CALTAVEL-35HD" || ps.ModelNumber == "CALTAVEL-40HD")
+            else if (ps.ModelNumber == "YB27-25HD" || ps.ModelNumber == "YB27-35HD" || ps.ModelNumber == "YB27-40HD")
             {
                 cmbMotorSpeed.ItemsSource = motorSpeeds;
                 cmbAngleResolution.ItemsSource = angleResolutuions;
             }
-            else if (ps.ModelNumber == "CALTAVEL-25HS" || ps.ModelNumber == "CALTAVEL-35HS" || ps.ModelNumber == "CALTAVEL-40HS")
+            else if (ps.ModelNumber == "YB27-25HS" || ps.ModelNumber == "YB27-35HS" || ps.ModelNumber == "YB27-40HS")
             {
                 cmbMotorSpeed.ItemsSource = motorSpeeds;
                 cmbAngleResolution.ItemsSource = angleResolutuions;
@@ -424,41 +424,41 @@ namespace CaltaRix
             cmbScanTimes.SelectedValue = ps.ScanTimes;
             cmbBaudRate.SelectedValue = ps.BaudRate;
             AngleResolutionModify();
-            if (ps.ModelNumber == "CALTAVEL-15CE" || ps.ModelNumber == "CALTAVEL-25CE" || ps.ModelNumber == "CALTAVEL-40CE")
+            if (ps.ModelNumber == "YB27-15CE" || ps.ModelNumber == "YB27-25CE" || ps.ModelNumber == "YB27-40CE")
             {
                 // The combos select by id, so each stored value is first converted with
                 // GetIdFromValue.
                 cmbMotorSpeed.SelectedValue = MotorSpeedPar.GetIdFromValue(ps.MotorSpeed);
                 cmbAngleResolution.SelectedValue = AngleResolutionPar.GetIdFromValue(ps.AngleResolution);
             }
-            else if (ps.ModelNumber == "CALTAVEL-15CD" || ps.ModelNumber == "CALTAVEL-25CD")
+            else if (ps.ModelNumber == "YB27-15CD" || ps.ModelNumber == "YB27-25CD")
             {
                 cmbMotorSpeed.SelectedValue = MotorSpeedPar.GetIdFromValue(ps.MotorSpeed);
                 cmbAngleResolution.SelectedValue = AngleResolutionPar.GetIdFromValue(ps.AngleResolution);
             }
-            else if (ps.ModelNumber == "CALTAVEL-15CS" || ps.ModelNumber == "CALTAVEL-25CS")
+            else if (ps.ModelNumber == "YB27-15CS" || ps.ModelNumber == "YB27-25CS")
             {
                 cmbMotorSpeed.SelectedValue = MotorSpeedPar.GetIdFromValue(ps.MotorSpeed);
                 cmbAngleResolution.SelectedValue = AngleResolutionPar.GetIdFromValue(ps.AngleResolution);
             }
-            else if (ps.ModelNumber == "CALTAVEL-15CR" || ps.ModelNumber == "CALTAVEL-25CR")
+            else if (ps.ModelNumber == "YB27-15CR" || ps.ModelNumber == "YB27-25CR")
             {
                 // CR models look up the 232 tables, with speed taken from ps.MotorSpeed and angle
                 // taken from ps.AngleResolution232.
                 cmbMotorSpeed.SelectedValue = MotorSpeedPar232.GetIdFromValue(ps.MotorSpeed);
                 cmbAngleResolution.SelectedValue = AngleResolutionPar232.GetIdFromValue(ps.AngleResolution232);
             }
-            else if (ps.ModelNumber == "CALTAVEL-25HE" || ps.ModelNumber == "CALTAVEL-35HE" || ps.ModelNumber == "CALTAVEL-40HE")
+            else if (ps.ModelNumber == "YB27-25HE" || ps.ModelNumber == "YB27-35HE" || ps.ModelNumber == "YB27-40HE")
             {
                 cmbMotorSpeed.SelectedValue = MotorSpeedPar.GetIdFromValue(ps.MotorSpeed);
                 cmbAngleResolution.SelectedValue = AngleResolutionPar.GetIdFromValue(ps.AngleResolution);
             }
-            else if (ps.ModelNumber == "CALTAVEL-25HD" || ps.ModelNumber == "CALTAVEL-35HD" || ps.ModelNumber == "CALTAVEL-40HD")
+            else if (ps.ModelNumber == "YB27-25HD" || ps.ModelNumber == "YB27-35HD" || ps.ModelNumber == "YB27-40HD")
             {
                 cmbMotorSpeed.SelectedValue = MotorSpeedPar.GetIdFromValue(ps.MotorSpeed);
                 cmbAngleResolution.SelectedValue = AngleResolutionPar.GetIdFromValue(ps.AngleResolution);
             }
-            else if (ps.ModelNumber == "CALTAVEL-25HS" || ps.ModelNumber == "CALTAVEL-35HS" || ps.ModelNumber == "CALTAVEL-40HS")
+            else if (ps.ModelNumber == "YB27-25HS" || ps.ModelNumber == "YB27-35HS" || ps.ModelNumber == "YB27-40HS")
             {
                 cmbMotorSpeed.SelectedValue = MotorSpeedPar.GetIdFromValue(ps.MotorSpeed);
                 cmbAngleResolution.SelectedValue = AngleResolutionPar.GetIdFromValue(ps.AngleResolution);

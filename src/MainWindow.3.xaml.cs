@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using Microsoft.Win32;
-using Qjkh_GoldIngot;
 
 using CaltaRix.Models;
 using CaltaRix.Utility;

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using CaltaRix.Models;
-using Qjkh_GoldIngot;
 
 namespace CaltaRix
 {

@@ -626,7 +626,7 @@ namespace CaltaRix
                                 radarDriver.GetDistanceIntensity(ref Distances, ref Intensitys);
                             }
                             stopWatch.Stop();
-                            scanFrequency = new MotorSpeedPar(ps.MotorSpeed).Value;
+                            scanFrequency = ps.MotorSpeed;
                             // Measured rate is frames per elapsed second. For example, 100 frames
                             // in 4.0 s gives 25 Hz, which is compared with the configured motor
                             // speed within stdFrequencyDlt.

@@ -1,16 +1,11 @@
-using ch.ntb.usb;
-using SimpleDataModel;
 using System;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using CaltaRix.Communication;
-using CaltaRix.EventsArg;
 using CaltaRix.Models;
 using CaltaRix.Utility;
-using CaltaRix.WCFClient;
 
 namespace CaltaRix
 {

@@ -8,10 +8,7 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using System.Threading;
 using System.Diagnostics;
-using CaltaRix.Core;
-using CaltaRix.EquipmentConfig;
 using CaltaRix.Models;
-using CaltaRix.Motions;
 
 namespace CaltaRix
 {
@@ -172,10 +169,10 @@ namespace CaltaRix
                                                 isInitializing = false;
                                                 // Registry key names are case-insensitive, so this
                                                 // opens HKEY_CURRENT_USER\Software for writing.
-                                                // CreateSubKey opens YB if it exists and creates it
+                                                // CreateSubKey opens CYVALIX if it exists and creates it
                                                 // otherwise.
                                                 RegistryKey softwareKey = Registry.CurrentUser.OpenSubKey("SoftWare", true);
-                                                RegistryKey ybKey = softwareKey.CreateSubKey("YB");
+                                                RegistryKey ybKey = softwareKey.CreateSubKey("CYVALIX");
                                                 ybKey.SetValue("ModelNumber", ps.ModelNumber, RegistryValueKind.String);
                                                 softwareKey.Close();
                                                 ybKey.Close();
@@ -693,7 +690,7 @@ namespace CaltaRix
                                 radarDriver.GetDistanceIntensity(ref arrReadDistance, ref arrReadIntensity);
                             }
                             sw.Stop();
-                            scanFrequency = (new MotorSpeedPar(ps.MotorSpeed)).Value;
+                            scanFrequency = ps.MotorSpeed;
                             // Scans per second, e.g. 100 scans in 6.67 s give 15.0. The test
                             // passes when this lies within stdFrequencyDlt of the speed set in ps,
                             // limit included.

@@ -10,7 +10,6 @@ using System.Net;
 using System.Net.Sockets;
 using CaltaRix.Models;
 using System.Windows.Media.Effects;
-using Qjkh_GoldIngot;
 using System.Xml.Serialization;
 using RadarSampling;
 using System.Diagnostics;
