@@ -6,7 +6,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
-using S300Device;
 using CaltaRix.Utility;
 using CaltaRix.Models;
 

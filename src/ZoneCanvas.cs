@@ -1,4 +1,3 @@
-using Qjkh_GoldIngot;
 using System;
 using System.Collections.Generic;
 using System.Linq;

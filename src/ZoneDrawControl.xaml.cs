@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using CaltaRix.Models;
-using CaltaRix.Utilitys;
 
 namespace CaltaRix
 {
