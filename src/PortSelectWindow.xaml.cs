@@ -57,7 +57,7 @@ namespace CaltaRix
                 this.baudRatePars232.Add(new BaudRatePar232(i));
             }
             this.cmbBaudrate.ItemsSource = this.baudRatePars232;
-            // Matched against each item's Par through SelectedValuePath, choosing among the
+            // Matched against each item's Id through SelectedValuePath, choosing among the
             // sixteen parameters built above.
             this.cmbBaudrate.SelectedValue = 0x0C;
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Configuration;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
@@ -37,10 +38,11 @@ namespace CaltaRix
         Stopwatch runWatch = new Stopwatch();
 
         /// <summary>
-        /// Requests go to the limited broadcast address on UDP port 2001, so devices answer even
-        /// when their IP lies outside the PC's subnet.
+        /// Requests go to UDP port 2001 of the address set by DeviceSearchAddress in App.config. The
+        /// default, the limited broadcast address, reaches devices even when their IP lies outside
+        /// the PC's subnet.
         /// </summary>
-        IPEndPoint broadEndPoint = new IPEndPoint(IPAddress.Broadcast, 2001);
+        IPEndPoint broadEndPoint = new IPEndPoint(IPAddress.Parse(ConfigurationManager.AppSettings["DeviceSearchAddress"] ?? "255.255.255.255"), 2001);
 
         /// <summary>
         /// Replaced for every interface searched and for each modify.
