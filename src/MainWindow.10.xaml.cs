@@ -1014,6 +1014,7 @@ namespace CaltaRix
         {
             // The check mark is flipped here before its new state is stored.
             miDisplayStartWin.IsChecked = !miDisplayStartWin.IsChecked;
+            App.DisplayStartWin = miDisplayStartWin.IsChecked;
 
             RegistryKey keyRoot = Registry.CurrentUser.OpenSubKey("SoftWare", true);
             RegistryKey keyYB = keyRoot.CreateSubKey("CYVALIX");

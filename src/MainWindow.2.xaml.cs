@@ -411,6 +411,7 @@ namespace CaltaRix
             zoneControl.FieldSet = ps.FieldSets[editFsIndex];
             tbSeletedFieldSet.Text = "区域组" + (editFsIndex + 1);
             UpdateSmallViewState(editFsIndex);
+            SetFieldSelectButtonStates();       //区域选择按钮状态
             // The back and forward buttons are refreshed after the step record is swapped, so they
             // reflect the selected group.
             SetGoBackAndGoForwardButtonStates();  //返回和前进按钮状态

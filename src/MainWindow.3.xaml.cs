@@ -59,7 +59,7 @@ namespace CaltaRix
                 
                 this.btnStartDiagnose.IsEnabled = true;
                 this.btnStopDiagnose.IsEnabled = true;
-                this.btnStartTest.IsEnabled = true;
+                this.btnStartTest.IsEnabled = false;          // 测试需要以太网扫描数据
                 this.btnAngCalibrate.IsEnabled = true;
                 this.btnDisCalibrate.IsEnabled = true;
                 this.btnReadCalibratePars.IsEnabled = true;
@@ -69,7 +69,7 @@ namespace CaltaRix
                 this.btnRestoreDefault.IsEnabled = false;
                 this.btnCalibrate.IsEnabled = true;
                 this.btnLineTest.IsEnabled = true;
-                this.btnHeighReflectCalibrate.IsEnabled = true;
+                this.btnHeighReflectCalibrate.IsEnabled = false;  // 强度校准需要232串口
                 this.btnReadBaseInfo.IsEnabled = false;
             }
             else if(cmdMode == 30)
@@ -408,8 +408,6 @@ namespace CaltaRix
                     this.btnRepeatDistIntensityScan.Visibility = Visibility.Hidden;
                     this.btnStart.Visibility = Visibility.Visible;
                     this.btnStop.Visibility = Visibility.Visible;
-                    // tviDataHandle is set only in this branch and the HE branch. Other models
-                    // leave it in whatever state it already had.
                     this.tviDataHandle.Visibility = Visibility.Visible;
                     this.tviZoneGroupActivate.Visibility = Visibility.Hidden;
                     this.tviZoneGroupSet.Visibility = Visibility.Hidden;
@@ -466,6 +464,7 @@ namespace CaltaRix
                     this.btnRepeatDistIntensityScan.Visibility = Visibility.Hidden;
                     this.btnStart.Visibility = Visibility.Visible;
                     this.btnStop.Visibility = Visibility.Visible;
+                    this.tviDataHandle.Visibility = Visibility.Hidden;
                     this.tviZoneGroupActivate.Visibility = Visibility.Visible;
                     this.tviZoneGroupSet.Visibility = Visibility.Visible;
                     this.tviScanView.Visibility = Visibility.Hidden;
@@ -574,6 +573,7 @@ namespace CaltaRix
                     this.btnRepeatDistIntensityScan.Visibility = Visibility.Hidden;
                     this.btnStart.Visibility = Visibility.Visible;
                     this.btnStop.Visibility = Visibility.Visible;
+                    this.tviDataHandle.Visibility = Visibility.Hidden;
                     this.tviZoneGroupActivate.Visibility = Visibility.Visible;
                     this.tviZoneGroupSet.Visibility = Visibility.Visible;
                     this.tviScanView.Visibility = Visibility.Hidden;

@@ -61,6 +61,7 @@ namespace CaltaRix
 
                         // The handshake goes out before the worker thread starts, so nothing else
                         // is using bsnd or the byte counts yet.
+                        cmuMode = 0;
                         CommunicationConnect(0x01);
                         cmdMode = 1;
 
@@ -88,6 +89,7 @@ namespace CaltaRix
                             // Each serial read on the worker thread gives up after 1 s.
                             serialPort.ReadTimeout = 1000;
 
+                            cmuMode = 1;
                             CommunicationConnect(0x01);
                             cmdMode = 1;
 

@@ -260,7 +260,7 @@ namespace CaltaRix
                                         int j = i;
                                         // Replacing the entry by index keeps the row in place. j
                                         // holds a copy of i for the lambda.
-                                        myDelegateWithoutParameter = () => { deviceInfos[j] = currentRadarInfo; };
+                                        myDelegateWithoutParameter = () => { deviceInfos[j] = currentRadarInfo; selectRadarInfo = currentRadarInfo; };
                                         Dispatcher.Invoke(myDelegateWithoutParameter);
                                         break;
                                     }
