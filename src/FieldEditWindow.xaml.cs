@@ -421,6 +421,7 @@ namespace CaltaRix
             {
                 selectEditPoint = (FieldEditPoint)this.defPointLv.SelectedItem;
                 fieldSet.ResetDefinedFieldPoint(fieldIndex, selectEditPoint.Index);
+                fieldSet.UpdateFieldPoints(fieldIndex);
 
                 //刷新UI
                 this.zoneCanvas.UpdateEditView();

@@ -579,7 +579,7 @@ namespace CaltaRix
                 ps.FieldSetOptions[i].Input4 = infoFrame.Data[4 * i + 3];
                 // Called after all four inputs are assigned, since the enabled state is inferred
                 // from them.
-                ps.FieldSetOptions[i].InferEnabled();
+                ps.FieldSetOptions[i].InferEnabled(i);
             }
             // Runs only after all 16 sets are updated, so the per-input flags reflect the new
             // options.
@@ -599,7 +599,7 @@ namespace CaltaRix
                 psPar.FieldSetOptions[i].Input2 = infoFrame.Data[4 * i + 1];
                 psPar.FieldSetOptions[i].Input3 = infoFrame.Data[4 * i + 2];
                 psPar.FieldSetOptions[i].Input4 = infoFrame.Data[4 * i + 3];
-                psPar.FieldSetOptions[i].InferEnabled();
+                psPar.FieldSetOptions[i].InferEnabled(i);
             }
         }
         private void WriteFieldSetOptions()

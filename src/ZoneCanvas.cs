@@ -329,7 +329,13 @@ namespace CaltaRix
         public int ToolMode
         {
             get { return toolMode; }
-            set { toolMode = value; }
+            set
+            {
+                toolMode = value;
+                // 切换工具时清除上一个工具留下的起点和终点
+                startPoint = new AidPoint();
+                endPoint = new AidPoint();
+            }
         }
 
         Color darkRed = Color.FromArgb(128, 139, 0, 0);
@@ -1325,6 +1331,7 @@ namespace CaltaRix
         {
             fieldSet.InsertRect(fieldIndex, leftWidth, rightWidth, lenth);
             UpdateEditView();
+            AddStep();
         }
 
         public void GoBackOrGoForward()
@@ -1366,6 +1373,7 @@ namespace CaltaRix
                 if (fieldSet != value)
                 {
                     fieldSet = value;
+                    ClearSelectPoints();
                     UpdateGeometrys();
                     InvalidateVisual();
                 }

@@ -30,11 +30,11 @@ namespace CaltaRix.Models
         public bool IsEnabled { get; set; }
 
         /// <summary>
-        /// 从设备读取后由输入推断：全部为0表示该区域组不启用
+        /// 从设备读取后由输入推断：区域组 0 始终启用（不使用输入时全部为0），其余全部为0表示该区域组不启用
         /// </summary>
-        public void InferEnabled()
+        public void InferEnabled(int index)
         {
-            IsEnabled = false;
+            IsEnabled = index == 0;
             for (int i = 0; i < 4; i++)
             {
                 if (inputs[i] != 0)

@@ -1046,6 +1046,10 @@ namespace CaltaRix.Models
                 else
                 {
                     FieldSetOptions[i].IsEnabled = false;
+                    for (int j = 0; j < 4; j++)
+                    {
+                        FieldSetOptions[i][j] = 0;
+                    }
                 }
             }
         }

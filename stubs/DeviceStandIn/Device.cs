@@ -287,8 +287,8 @@ namespace DeviceStandIn
         }
 
         /// <summary>
-        /// 0 active field set (first enabled option whose non-zero inputs equal the inputs, 1-based,
-        /// 0 if none), 1-4 inputs, 5-7 outputs (1 ON: the field is free), 8 fault output, 10 fault state.
+        /// 0 active field set (first option whose non-zero inputs equal the inputs, an all-zero option
+        /// included, 1-based, 0 if none), 1-4 inputs, 5-7 outputs (1 ON: the field is free), 8 fault output, 10 fault state.
         /// </summary>
         byte[] DiagState()
         {
@@ -296,7 +296,7 @@ namespace DeviceStandIn
             for (int s = 0; s < 16 && p[0] == 0; s++)
             {
                 var option = options.AsSpan(4 * s, 4).ToArray();
-                if (option.Any(o => o != 0) && option.Select((o, k) => o == 0 || o == inputs[k]).All(m => m))
+                if (option.Select((o, k) => o == 0 || o == inputs[k]).All(m => m))
                     p[0] = (byte)(s + 1);
             }
             inputs.CopyTo(p, 1);

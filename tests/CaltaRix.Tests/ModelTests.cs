@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Runtime.CompilerServices;
 using CaltaRix.Models;
 using CaltaRix.Utility;
 using RadarSampling;
@@ -53,18 +55,30 @@ namespace CaltaRix.Tests
         }
 
         [Fact]
-        public void FieldSetOptionIndexerAndInferEnabled()
+        public void InputChoicesReadBackAsEnableInputsSetThem()
         {
-            FieldSetOption option = new FieldSetOption();
-            option[2] = 2;
-            Assert.Equal(2, option.Input3);
-            option.InferEnabled();
-            Assert.True(option.IsEnabled);
-
-            option.Input3 = 0;
-            Assert.Equal(0, option[2]);
-            option.InferEnabled();
-            Assert.False(option.IsEnabled);
+            // ProjectSerialize's constructor builds FieldSets (WPF points), so only the options are set up.
+            ProjectSerialize ps = (ProjectSerialize)RuntimeHelpers.GetUninitializedObject(typeof(ProjectSerialize));
+            ps.FieldSetOptions = Enumerable.Range(0, 16).Select(i => new FieldSetOption()).ToArray();
+            foreach (bool[] enables in new[] { new[] { true, false, true, false }, new bool[4] })
+            {
+                ps.EnableInputs(enables);
+                for (int i = 0; i < 4; i++)
+                {
+                    Assert.Equal(enables[i], ps.IsInputEnabled(i));
+                }
+                for (int i = 0; i < 16; i++)
+                {
+                    FieldSetOption readBack = new FieldSetOption();
+                    for (int j = 0; j < 4; j++)
+                    {
+                        readBack[j] = ps.FieldSetOptions[i][j];
+                    }
+                    readBack.InferEnabled(i);
+                    Assert.Equal(ps.FieldSetOptions[i].IsEnabled, readBack.IsEnabled);
+                }
+            }
+            Assert.True(ps.FieldSetOptions[0].IsEnabled);
         }
 
         [Fact]
