@@ -449,6 +449,20 @@ namespace CaltaRix
                                     scanCanvas.Dispatcher.Invoke(myDelegate);
                                     bFirst = true;
                                 }
+                                // 与上一帧比较：跳过的扫描序号计入丢包数，间隔超过1.6个周期计入超时数
+                                if (lastPkgNumber != -1)
+                                {
+                                    if (curPkgNumber - lastPkgNumber > 1)
+                                    {
+                                        lostPkgCount += curPkgNumber - lastPkgNumber - 1;
+                                    }
+                                    if (curTimeStamp - lastTimeStamp > scanPeriod * 1.6)
+                                    {
+                                        overTimeCount++;
+                                    }
+                                }
+                                lastPkgNumber = curPkgNumber;
+                                lastTimeStamp = curTimeStamp;
                                 scanCanvas.UpdateScanPointInfos(Distances, Intensitys, radarDriver.PointsCount);
                                 counter++;
                                 myDelegate = delegate ()

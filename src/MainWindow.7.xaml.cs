@@ -81,6 +81,7 @@ namespace CaltaRix
                     tbSerialNumber.Text = ps.SerialNumber;
                     tbFirmVersion.Text = ps.FirmWareVersion;
                     this.cmbMotorSpeed.SelectedValue = MotorSpeedPar.GetIdFromValue(ps.MotorSpeed);
+                    AngleResolutionModify();
                     this.cmbAngleResolution.SelectedValue = AngleResolutionPar.GetIdFromValue(ps.AngleResolution);
                     this.cmbTrailOptizeLevel.SelectedValue = ps.TrailOptimizeLevel;
                     this.cmbFrontJumpOptizeLevel.SelectedValue = ps.FrontJumpOptimizeLevel;

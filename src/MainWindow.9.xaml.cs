@@ -408,6 +408,10 @@ namespace CaltaRix
             else
             {
                 cmdMode = 5;
+                if (cmuMode != 0)
+                {
+                    serialPort.DiscardInBuffer();                                  //清空输入缓存区
+                }
                 ReadCfgState();
             }
 
@@ -514,6 +518,10 @@ namespace CaltaRix
                 displayInfo = "清空配置！";
                 progressValue = 0;
                 cmdMode = 6;
+                if (cmuMode != 0)
+                {
+                    serialPort.DiscardInBuffer();                                  //清空输入缓存区
+                }
                 WriteCfgState(1);
                 InitTools();
             }

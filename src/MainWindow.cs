@@ -1220,7 +1220,7 @@ namespace CaltaRix
                                         tbCalibratedDistance.Text = zeroAvgDistance.ToString("F2");
 
                                         InitTools();
-                                        MessageBox.Show("角度校准完成！");
+                                        MessageBox.Show("距离校准完成！");
                                     }; this.Dispatcher.BeginInvoke(myDelegate);
                                 }
                             }
@@ -1824,7 +1824,10 @@ namespace CaltaRix
                                         // precisionInfo.Distances must have room for 100 entries.
                                         precisionInfo.Distances[i] = scanProfile.Data[nineZeroIndex];
                                         i++;
-                                        ReadScanProfile(0);
+                                        if (i < 100)
+                                        {
+                                            ReadScanProfile(0);
+                                        }
                                         scanProfile.Initilize();
                                     }
                                 }
