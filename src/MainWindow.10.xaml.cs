@@ -731,9 +731,9 @@ namespace CaltaRix
         {
             Point screenPoint = e.GetPosition(zoneControl.zoneCanvas);
           Point physicPoint = MathHelper.ScreenPointToPhysicPoint(screenPoint, zoneControl.zoneCanvas.Origin,
-                0, zoneControl.zoneCanvas.Scale);
-            // The zone canvas uses no rotation and -90 as its angle reference, unlike the front
-            // view's -45.
+                zoneControl.zoneCanvas.RotateAngle, zoneControl.zoneCanvas.Scale);
+            // The zone canvas's own rotation is applied, and -90 is its angle reference, unlike the
+            // front view's -45.
             double angle = MathHelper.GetAngleOfPhysicPoint(physicPoint, App.AngleResolution, -90);
             int radius = (int)Math.Sqrt(physicPoint.X * physicPoint.X + physicPoint.Y * physicPoint.Y);
             string info = string.Format("X:{0}mm,Y:{1}mm,R:{2}mm,θ:{3:F2}", Math.Round(physicPoint.X), Math.Round(physicPoint.Y), radius, angle);
