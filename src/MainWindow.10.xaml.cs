@@ -515,6 +515,8 @@ namespace CaltaRix
                 {
                     if (psw.cmbPortNames.SelectedItem != null)
                     {
+                      try
+                      {
                       string serialPortName = psw.cmbPortNames.SelectedItem.ToString();
                       // Uses a fixed 115200 baud, not ps.BaudRate.
                       serialPort = new SerialPort(serialPortName, 115200);
@@ -525,6 +527,11 @@ namespace CaltaRix
                         recvSendThread = new Thread(new ThreadStart(RecvAndSendThreadFuncFront));
                         recvSendThread.IsBackground = true;
                         recvSendThread.Start();
+                      }
+                      catch (Exception ex)
+                      {
+                          MessageBox.Show(ex.Message);
+                      }
                     }
                 }
             }
@@ -678,7 +685,7 @@ namespace CaltaRix
             {
                 // The pattern is not anchored, so the model number may appear anywhere in the
                 // text. A match is 9 characters, for example "YB27-15CE".
-                string pattern = @"YB27-[1|2|4][5|0][C|H][E|D|S|R]";
+                string pattern = @"YB27-[124][50][CH][EDSR]";
                 Match match = Regex.Match(tbModelNumberToWrite.Text, pattern);
                 if (!match.Success)
                 {

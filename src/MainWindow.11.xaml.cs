@@ -549,8 +549,8 @@ namespace CaltaRix
                     {
                         cfgFileName = sfd.FileName;
 
-                        FileStream fs = new FileStream(cfgFileName, FileMode.Create, FileAccess.Write);
-                        GZipStream gs = new GZipStream(fs, CompressionMode.Compress);
+                        using FileStream fs = new FileStream(cfgFileName, FileMode.Create, FileAccess.Write);
+                        using GZipStream gs = new GZipStream(fs, CompressionMode.Compress);
                         BinaryFormatter bf = new BinaryFormatter();
 
                         bf.Serialize(gs, ps);
@@ -562,8 +562,8 @@ namespace CaltaRix
                 }
                 else
                 {
-                    FileStream fs = new FileStream(cfgFileName, FileMode.Create, FileAccess.Write);
-                    GZipStream gs = new GZipStream(fs, CompressionMode.Compress);
+                    using FileStream fs = new FileStream(cfgFileName, FileMode.Create, FileAccess.Write);
+                    using GZipStream gs = new GZipStream(fs, CompressionMode.Compress);
                     BinaryFormatter bf = new BinaryFormatter();
 
                     bf.Serialize(gs, ps);
@@ -586,6 +586,8 @@ namespace CaltaRix
 
         private void miSaveAs_Click(object sender, RoutedEventArgs e)
         {
+            try
+            {
             SaveFileDialog sfd = new SaveFileDialog();
             sfd.Filter = "数据文件 (*.bin)|*.bin|All files (*.*)|*.*";
             sfd.FilterIndex = 1;
@@ -594,8 +596,8 @@ namespace CaltaRix
             {
                 cfgFileName = sfd.FileName;
 
-                FileStream fs = new FileStream(cfgFileName, FileMode.Create, FileAccess.Write);
-                GZipStream gs = new GZipStream(fs, CompressionMode.Compress);
+                using FileStream fs = new FileStream(cfgFileName, FileMode.Create, FileAccess.Write);
+                using GZipStream gs = new GZipStream(fs, CompressionMode.Compress);
                 BinaryFormatter bf = new BinaryFormatter();
 
                 bf.Serialize(gs, ps);
@@ -603,6 +605,11 @@ namespace CaltaRix
                 gs.Close();
                 fs.Close();
                 MessageBox.Show("文件已保存");
+            }
+            }
+            catch (Exception ee)
+            {
+                MessageBox.Show(ee.Message);
             }
         }
 
@@ -618,11 +625,10 @@ namespace CaltaRix
                 OpenFileDialog sfd = new OpenFileDialog();
                 if ((bool)sfd.ShowDialog())
                 {
-                    cfgFileName = sfd.FileName;
-
-                    FileStream fs = new FileStream(cfgFileName, FileMode.Open, FileAccess.Read);
-                    GZipStream gs = new GZipStream(fs, CompressionMode.Decompress);
+                    using FileStream fs = new FileStream(sfd.FileName, FileMode.Open, FileAccess.Read);
+                    using GZipStream gs = new GZipStream(fs, CompressionMode.Decompress);
                     BinaryFormatter bf = new BinaryFormatter();
+                    bf.Binder = new ProjectSerializeBinder();
 
                     ProjectSerialize opsTmp = (ProjectSerialize)bf.Deserialize(gs);
 
@@ -670,6 +676,7 @@ namespace CaltaRix
                                 rk.Close();
                                 rk1.Close();
 
+                                cfgFileName = sfd.FileName;
                                 MessageBox.Show("打开配置成功！");
                             }
                         }
@@ -688,6 +695,7 @@ namespace CaltaRix
                             UpdateViews();
                             isInitializing = false;
 
+                            cfgFileName = sfd.FileName;
                             MessageBox.Show("打开配置成功！");
                         }
                     }
@@ -719,8 +727,8 @@ namespace CaltaRix
                         {
                             cfgFileName = sfd.FileName;
 
-                            FileStream fs = new FileStream(cfgFileName, FileMode.Create, FileAccess.Write);
-                            GZipStream gs = new GZipStream(fs, CompressionMode.Compress);
+                            using FileStream fs = new FileStream(cfgFileName, FileMode.Create, FileAccess.Write);
+                            using GZipStream gs = new GZipStream(fs, CompressionMode.Compress);
                             BinaryFormatter bf = new BinaryFormatter();
 
                             bf.Serialize(gs, ps);
@@ -732,8 +740,8 @@ namespace CaltaRix
                     }
                     else
                     {
-                        FileStream fs = new FileStream(cfgFileName, FileMode.Create, FileAccess.Write);
-                        GZipStream gs = new GZipStream(fs, CompressionMode.Compress);
+                        using FileStream fs = new FileStream(cfgFileName, FileMode.Create, FileAccess.Write);
+                        using GZipStream gs = new GZipStream(fs, CompressionMode.Compress);
                         BinaryFormatter bf = new BinaryFormatter();
 
                         bf.Serialize(gs, ps);

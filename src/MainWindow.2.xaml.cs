@@ -93,7 +93,7 @@ namespace CaltaRix
             }
 
             //通过ps.ModelNumber确定其它初始化策略.
-            if (ps.ModelNumber == "YB27-15CE" || ps.ModelNumber == "YB27-25CE")
+            if (ps.ModelNumber == "YB27-15CE" || ps.ModelNumber == "YB27-25CE" || ps.ModelNumber == "YB27-40CE")
             {
                 motorSpeeds.Add(new MotorSpeedPar(8));
                 // cmuMode is 0 for the CE, CD, HE and HD models, and 1 for CS, CR, HS and any

@@ -390,7 +390,7 @@ namespace CaltaRix
         /// </summary>
         private void ChangeMainUI(string modelNumber)
         {
-                if ((modelNumber == "YB27-15CE") || (modelNumber == "YB27-25CE") || (ps.ModelNumber == "YB27-40CE"))
+                if ((modelNumber == "YB27-15CE") || (modelNumber == "YB27-25CE") || (modelNumber == "YB27-40CE"))
                 {
                     // Hidden keeps each element's layout slot, unlike Collapsed, so the remaining
                     // controls do not shift when a model hides some of them.
@@ -642,7 +642,10 @@ namespace CaltaRix
             {
                 // Writing Text here raises TextChanged again, this time with text produced from
                 // the current angle.
-                this.tbRotateAngle.Text = scanCanvas.RotateAngle.ToString();
+                if (this.scanCanvas != null)
+                {
+                    this.tbRotateAngle.Text = scanCanvas.RotateAngle.ToString();
+                }
             }
         }
     }

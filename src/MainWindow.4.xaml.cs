@@ -312,6 +312,7 @@ namespace CaltaRix
 
                 //主机配置容器的反序列化转换器
                 BinaryFormatter formatter = new BinaryFormatter();
+                formatter.Binder = new ProjectSerializeBinder();
 
                 //生成的工程配置收集
                 mrPs = (ProjectSerialize)formatter.Deserialize(zipStream);
@@ -719,6 +720,7 @@ namespace CaltaRix
         /// <param name="infoFrame"></param>
         private void ParseFitTimesInfo(InfoFrame infoFrame)
         {
+            samplePoints.Initialize();
             samplePoints.RechoMaxFitIndex = infoFrame.Data[8] + (infoFrame.Data[9] << 8) - 1;
             if ((infoFrame.Data[10] == 0x55) && (infoFrame.Data[11] == 0xaa))//Noise和EndSampling1到256个
             {

@@ -35,7 +35,7 @@ namespace CaltaRix
             }
             else
             {
-                imgInput1.Source = (ImageSource)(BitmapImage)this.Resources["I3_X"];
+                imgInput1.Source = (ImageSource)(BitmapImage)this.Resources["I1_X"];
             }
             if (input2 == 1)
             {
@@ -221,11 +221,12 @@ namespace CaltaRix
                         // still shown. Returning skips ReadDiagState, which ends the loop.
                         if (stopScan)
                         {
-                            diagFsIndex = 0;
                             counter = 0;
                             cmdMode = 2;
+                            // Reset on the UI thread, after the queued draw has set it.
                             myDelegate = () =>
                             {
+                                diagFsIndex = 0;
                                 InitTools();
                             };
                             this.Dispatcher.BeginInvoke(myDelegate);

@@ -585,6 +585,12 @@ namespace CaltaRix
 
                                 }
                             }
+                            // A read failure has already set mode 0 and told the user.
+                            if (!bres)
+                            {
+                                bDoing = false;
+                                break;
+                            }
                             // ninetyTotalDistance is an int, so the mean is truncated.
                             ninetyMeanDistance = ninetyTotalDistance / absRelEchoCount;
                             // This becomes the average number of points per frame with intensity
@@ -635,17 +641,17 @@ namespace CaltaRix
                         //主动防护
                         case 52:
                             stopWatch.Restart();
-                            for (var nIndex = 0; nIndex < absRelEchoCount; nIndex++)
+                            for (var nIndex = 0; nIndex < absRelEchoCount && bres; nIndex++)
                             {
-                                radarDriver.GetDistanceIntensity(ref Distances, ref Intensitys);
+                                bres = radarDriver.GetDistanceIntensity(ref Distances, ref Intensitys);
                             }
                             stopWatch.Stop();
                             scanFrequency = ps.MotorSpeed;
                             // Measured rate is frames per elapsed second. For example, 100 frames
                             // in 4.0 s gives 25 Hz, which is compared with the configured motor
-                            // speed within stdFrequencyDlt.
+                            // speed within stdFrequencyDlt. A failed read fails the test.
                             measureFrequency = absRelEchoCount / stopWatch.Elapsed.TotalSeconds;
-                            bFrequency = Math.Abs(measureFrequency - scanFrequency) <= stdFrequencyDlt;
+                            bFrequency = bres && Math.Abs(measureFrequency - scanFrequency) <= stdFrequencyDlt;
                             cmdMode = 2;
                             bDoing = false;
                             myDelegate = delegate ()
@@ -846,11 +852,11 @@ namespace CaltaRix
                                     // and then rounded away from zero when the remainder is more
                                     // than half a step. For example, a deviation of 2.6 steps
                                     // becomes 2, the remainder 0.6 step is over 0.5, so the result
-                                    // is 3.
+                                    // is 3; 0.6 step becomes 0 and then 1.
                                     angleDlt = (int)((nineZeroAvgAngle - 90) / angleStep);
                                     if (Math.Abs(nineZeroAvgAngle - 90 - angleDlt * angleStep) > (angleStep * 1.0) / 2.0)
                                     {
-                                        if (angleDlt > 0)
+                                        if (nineZeroAvgAngle > 90)
                                         {
                                             angleDlt++;
                                         }
@@ -921,6 +927,7 @@ namespace CaltaRix
                                 zeroIndex = (int)(45.0 / angleResolution);
                                 zeroAvgDistance = 0;
                                 zeroTotalDistance = 0;
+                                var nCheckCount = 0;
 
                                 while (sampleCount < maxSampleCount)
                                 {
@@ -935,18 +942,32 @@ namespace CaltaRix
                                         Dispatcher.BeginInvoke(myDelegate);
                                         break;
                                     }
-                                    // Only frames within 500 of zeroStandDistance count. Frames
-                                    // outside that range are dropped with no limit on how many, so
-                                    // the loop keeps reading until maxSampleCount frames have been
-                                    // accepted.
+                                    // Only frames within 500 of zeroStandDistance count. As in
+                                    // state 56, the measurement gives up after maxSampleCount / 4
+                                    // rejected frames.
                                     if (Math.Abs(Distances[zeroIndex] - zeroStandDistance) < 500)
                                     {
                                         sampleCount++;
                                         zeroTotalDistance += Distances[zeroIndex];
                                     }
+                                    else if (++nCheckCount >= maxSampleCount / 4)
+                                    {
+                                        break;
+                                    }
                                 }
                                 if (!bres)
                                 {
+                                    break;
+                                }
+                                if (sampleCount < maxSampleCount)
+                                {
+                                    cmdMode = 2;
+                                    myDelegate = delegate ()
+                                    {
+                                        InitTools();
+                                        MessageBox.Show("无法获取有效数据，距离校准失败！");
+                                    };
+                                    Dispatcher.BeginInvoke(myDelegate);
                                     break;
                                 }
                                 if (sampleCount >= maxSampleCount)
@@ -1075,7 +1096,7 @@ namespace CaltaRix
                                     angleDlt = (int)((nineZeroAvgAngle - 90) / angleStep);
                                     if (Math.Abs(nineZeroAvgAngle - 90 - angleDlt * angleStep) > (angleStep * 1.0) / 2.0)
                                     {
-                                        if (angleDlt > 0)
+                                        if (nineZeroAvgAngle > 90)
                                         {
                                             angleDlt++;
                                         }

@@ -236,8 +236,8 @@ namespace CaltaRix
 
         /// <summary>
         /// The worker loop runs one state per pass, selected by cmdMode232, until backBreak is set.
-        /// Any exception ends the loop, and finally always closes the port and resets the tool
-        /// buttons.
+        /// Any exception ends the loop and is shown, and finally always closes the port and resets
+        /// the tool buttons.
         /// </summary>
         private void RecvAndSendThreadFunc232()
         {
@@ -1028,8 +1028,13 @@ namespace CaltaRix
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                myDelegate = delegate
+                {
+                    MessageBox.Show(ex.Message);
+                };
+                Dispatcher.Invoke(myDelegate);
             }
             finally
             {

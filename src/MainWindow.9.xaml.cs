@@ -472,9 +472,9 @@ namespace CaltaRix
             Action action = ShowProcessWin;
              this.Dispatcher.BeginInvoke(action);
             bool shouldContinue = true;
-            // A single 100 ms pause gives the UI thread time to run ShowProcessWin, which assigns
-            // the updateTitle and updateValue delegates invoked below.
-            if(!progressWinShowed)
+            // 100 ms pauses until the dialog has rendered, by which time ShowProcessWin has
+            // assigned the updateTitle and updateValue delegates invoked below.
+            while(!progressWinShowed)
             {
                 Thread.Sleep(100);
             }

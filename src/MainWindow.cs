@@ -624,6 +624,12 @@ namespace CaltaRix
                                     }
                                 }
                             }
+                            // A read failure has already set CMD_DISCONNECT and told the user.
+                            if (!bSuccess)
+                            {
+                                bDoing = false;
+                                break;
+                            }
 
                             // Mean of the per-scan distances at that index, e.g. 100 scans summing
                             // to 400000 give 4000.
@@ -685,17 +691,17 @@ namespace CaltaRix
                             // Times absRelEchoCount consecutive scans. Restart zeroes the
                             // stopwatch, so an earlier run adds nothing.
                             sw.Restart();
-                            for (int i = 0; i < absRelEchoCount; i++)
+                            for (int i = 0; i < absRelEchoCount && bSuccess; i++)
                             {
-                                radarDriver.GetDistanceIntensity(ref arrReadDistance, ref arrReadIntensity);
+                                bSuccess = radarDriver.GetDistanceIntensity(ref arrReadDistance, ref arrReadIntensity);
                             }
                             sw.Stop();
                             scanFrequency = ps.MotorSpeed;
                             // Scans per second, e.g. 100 scans in 6.67 s give 15.0. The test
                             // passes when this lies within stdFrequencyDlt of the speed set in ps,
-                            // limit included.
+                            // limit included. A failed read fails the test.
                             measureFrequency = absRelEchoCount / sw.Elapsed.TotalSeconds;
-                            bFrequency = (Math.Abs(measureFrequency - scanFrequency) <= stdFrequencyDlt);
+                            bFrequency = bSuccess && (Math.Abs(measureFrequency - scanFrequency) <= stdFrequencyDlt);
 
                             cmdMode = (int)CMDMODE.CMD_FREE_LIBRARY;
                             bDoing = false;
@@ -1000,9 +1006,9 @@ namespace CaltaRix
                                     infoFrame.Initialize();
                                 }
 
-                                // Checked before the averages, so a run stopped by rejects reports
-                                // failure and writes nothing.
-                                if (nCountdownCount >= maxSampleCount / 4)
+                                // Checked before the averages, so a run stopped by rejects or by
+                                // a read failure reports failure and writes nothing.
+                                if (nCountdownCount >= maxSampleCount / 4 || sampleCount < maxSampleCount)
                                 {
                                     cmdMode = (int)CMDMODE.CMD_FREE_LIBRARY;
                                     myDelegate = delegate ()
@@ -1023,14 +1029,14 @@ namespace CaltaRix
                                     nineZeroAvgAngle = (pieceAAvgAngle + pieceBAvgAngle) / 2;
                                     // angleDlt counts whole angleSteps between the measured mean
                                     // and 90 degrees. The cast truncates toward zero; the check
-                                    // below adds one more step in the same sign when the leftover
-                                    // exceeds half a step. With angleStep 0.1, 90.37 gives 3.7,
+                                    // below adds one more step away from 90 degrees when the
+                                    // leftover exceeds half a step. With angleStep 0.1, 90.37 gives 3.7,
                                     // truncated to 3, leftover 0.07 > 0.05, so 4. 89.63 gives -3,
                                     // leftover 0.07, so -4. 90.32 stays 3.
                                     angleDlt = (int)((nineZeroAvgAngle - 90d) / angleStep);
                                     if (Math.Abs(nineZeroAvgAngle - 90d - angleDlt * angleStep) > angleStep * 1.0 / 2)
                                     {
-                                        if (angleDlt > 0)
+                                        if (nineZeroAvgAngle > 90d)
                                         {
                                             angleDlt += 1;
                                         }
@@ -1191,6 +1197,18 @@ namespace CaltaRix
                                         }
                                     }
                                     infoFrame.Initialize();
+                                }
+                                // A run stopped by rejects or by a read failure reports failure
+                                // and writes nothing.
+                                if (sampleCount < maxSampleCount)
+                                {
+                                    cmdMode = (int)CMDMODE.CMD_FREE_LIBRARY;
+                                    myDelegate = delegate ()
+                                    {
+                                        InitTools();
+                                        MessageBox.Show("无法获取有效数据，距离校准失败！");
+                                    }; this.Dispatcher.BeginInvoke(myDelegate);
+                                    break;
                                 }
                                 if (sampleCount >= maxSampleCount)
                                 {
@@ -1358,7 +1376,7 @@ namespace CaltaRix
                                     infoFrame.Initialize();
                                 }
 
-                                if (nCountdownCount >= maxSampleCount / 4)
+                                if (nCountdownCount >= maxSampleCount / 4 || sampleCount < maxSampleCount)
                                 {
                                     cmdMode = (int)CMDMODE.CMD_FREE_LIBRARY; myDelegate = delegate ()
                                     {
@@ -1376,7 +1394,7 @@ namespace CaltaRix
                                     angleDlt = (int)((nineZeroAvgAngle - 90d) / angleStep);
                                     if (Math.Abs(nineZeroAvgAngle - 90d - angleDlt * angleStep) > angleStep * 1.0 / 2)
                                     {
-                                        if (angleDlt > 0)
+                                        if (nineZeroAvgAngle > 90d)
                                         {
                                             angleDlt += 1;
                                         }
