@@ -285,7 +285,7 @@ namespace CaltaRix
         {
             // Reads the current RenderSize, so the result follows the last layout pass. Before the
             // first layout both dimensions are zero.
-            markLines = MathHelper.CalcMarkLines(Origin, 0, Interval, HTBDistance, VTBDistance, Scale, this.RenderSize.Width, this.RenderSize.Height);
+            markLines = MathHelper.CalcMarkLines(Origin, RotateAngle, Interval, HTBDistance, VTBDistance, Scale, this.RenderSize.Width, this.RenderSize.Height);
         }
 
         /// <summary>

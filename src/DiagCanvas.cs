@@ -423,12 +423,14 @@ namespace CaltaRix
         /// </summary>
         public void UpdateGeometrys()
         {
-            // Returns without drawing when no field set is assigned or the control has no size
-            // yet, so callbacks that fire during start-up leave the geometry untouched.
+            // Leaves the field polygons untouched when no field set is assigned or the control has
+            // no size yet, so callbacks that fire during start-up draw no fields; the scan is still
+            // placed for the current view.
             if (fieldSet == null
                 || this.RenderSize.Width == 0
                 || this.RenderSize.Height == 0)
             {
+                UpdateScanPoints();
                 return;
             }
             UpdateGeometry(0);
@@ -674,7 +676,12 @@ namespace CaltaRix
         public void ChangeDrawMode()
         {
             // In dot mode only the Path is hidden; UpdateScanPoints then shows the ellipses that
-            // have readings. In line mode every ellipse is hidden and the Path is shown.
+            // have readings. In line mode every ellipse is hidden and the Path is shown. Before the
+            // Initialized handler has built the Path there is nothing to switch yet.
+            if (scanPath == null)
+            {
+                return;
+            }
             if (drawMode == 0)
             {
                 scanPath.Visibility = Visibility.Collapsed;

@@ -427,7 +427,8 @@ namespace CaltaRix
 
             catch (System.Exception e)
             {
-
+                // UpdatePointPath has no catch of its own, so its redraw flag is released here.
+                bUpdateScanPoint = false;
             }
         }
 
@@ -726,8 +727,9 @@ namespace CaltaRix
             // are reused when the count changes.
             if (count > pointCount)
             {
-                // Each new ellipse is sized from pointRadius and added to the canvas right away;
-                // it has no fill or position until UpdateScanPoints runs.
+                // Each new ellipse is sized from pointRadius and, in point-cloud mode, added to the
+                // canvas right away; in outline mode AddPointCloud adds it when the mode switches
+                // back. It has no fill or position until UpdateScanPoints runs.
                 for (int i = 0; i < count - pointCount; i++)
                 {
                     scanPointInfos.Add(new ScanPointInfoNpc());
@@ -737,7 +739,10 @@ namespace CaltaRix
                         Height = pointRadius * 2
                     };
                     scanPoints.Add(ellipse);
-                    canvas.Children.Add(ellipse);
+                    if (drawMode == 0)
+                    {
+                        canvas.Children.Add(ellipse);
+                    }
                 }
             }
 
@@ -916,6 +921,7 @@ namespace CaltaRix
             }
             catch (System.Exception ex)
             {
+                bUpdateScanPoint = false;
             }
         }
 

@@ -578,7 +578,7 @@ namespace CaltaRix
             // end of the range, then narrow to the nearest defined neighbours on either side.
             if(selectAidPoints.Count > 0)
             {
-                rightPoint = new AidPoint { Index = -1, Angle = App.StartAngle - App.StartAngle, RadialDistance = (int)App.FieldMaxRadialDistance };
+                rightPoint = new AidPoint { Index = -1, Angle = App.StartAngle - App.AngleResolution, RadialDistance = (int)App.FieldMaxRadialDistance };
                 rightPoint.UpdatePoint();
                 leftPoint = new AidPoint { Index = App.PointCount, Angle = App.EndAngle + App.AngleResolution, RadialDistance = (int)App.FieldMaxRadialDistance };
                 leftPoint.UpdatePoint();
@@ -1530,7 +1530,7 @@ namespace CaltaRix
                 }
             }
 
-            rightPoint = new AidPoint { Index = -1, Angle = App.StartAngle - App.StartAngle, RadialDistance = (int)App.FieldMaxRadialDistance };
+            rightPoint = new AidPoint { Index = -1, Angle = App.StartAngle - App.AngleResolution, RadialDistance = (int)App.FieldMaxRadialDistance };
             rightPoint.UpdatePoint();
             leftPoint = new AidPoint { Index = App.PointCount, Angle = App.EndAngle + App.AngleResolution, RadialDistance = (int)App.FieldMaxRadialDistance };
             leftPoint.UpdatePoint();
