@@ -123,8 +123,9 @@ namespace CaltaRix
         /// <summary>
         /// Applies the text of the active tab to the selected point: X/Y on tab 0, otherwise R/θ.
         /// The old slot is cleared in the FieldSet and the new point is inserted at its own Index,
-        /// which can differ when the edit moves it into another angle slot. If EqualsTo reports the
-        /// parsed point matches the selected one, nothing is written and no step is recorded.
+        /// which can differ when the edit moves it into another angle slot. Input that comes to the
+        /// origin is rejected as in add. If EqualsTo reports the parsed point matches the selected
+        /// one, nothing is written and no step is recorded.
         /// </summary>
         private void btnModify_Click(object sender, RoutedEventArgs e)
         {
@@ -152,6 +153,12 @@ namespace CaltaRix
                         MessageBox.Show("Y坐标异常！");
                         return;
                     }
+
+                    if (Utility.MathHelper.GetRadialDistanceOfPoint(x, y) == 0)
+                    {
+                        MessageBox.Show("插入点非法！");
+                        return;
+                    }
                     // The new point, including the Index used below, is built from x and y
                     // together with App's angle and distance settings.
                     FieldEditPoint fieldEditPoint = new FieldEditPoint(x, y, App.AngleResolution, App.StartAngle, App.EndAngle, App.FieldMaxRadialDistance);
@@ -167,9 +174,10 @@ namespace CaltaRix
                         this.zoneCanvas.UpdateEditView();
 
 
-                        // Updating the existing object in place keeps the same row in the list;
+                        // Updating the existing object in place keeps the same row object;
                         // other rows with the new Index are dropped because InsertPoint has just
-                        // overwritten that slot.
+                        // overwritten that slot, and the row then moves to its place in Index
+                        // order.
                         selectEditPoint.CopyFrom(fieldEditPoint);
                         for (int i = 0; i < fieldEditPoints.Count; i++)
                         {
@@ -181,6 +189,7 @@ namespace CaltaRix
                                 }
                             }
                         }
+                        fieldEditPoints.Move(fieldEditPoints.IndexOf(selectEditPoint), fieldEditPoints.Count(p => p != selectEditPoint && p.Index < selectEditPoint.Index));
 
                         // Clearing and then reselecting raises SelectionChanged again, so the text
                         // boxes and working fields show the values the new point actually holds.
@@ -204,6 +213,12 @@ namespace CaltaRix
                     if (!result)
                     {
                         MessageBox.Show("θ值异常！");
+                        return;
+                    }
+
+                    if ((int)radialDistance == 0)
+                    {
+                        MessageBox.Show("插入点非法！");
                         return;
                     }
 
@@ -231,6 +246,7 @@ namespace CaltaRix
                                 }
                             }
                         }
+                        fieldEditPoints.Move(fieldEditPoints.IndexOf(selectEditPoint), fieldEditPoints.Count(p => p != selectEditPoint && p.Index < selectEditPoint.Index));
 
                         this.defPointLv.SelectedItem = null;
                         this.defPointLv.SelectedItem = selectEditPoint;
@@ -272,10 +288,11 @@ namespace CaltaRix
         }
 
         /// <summary>
-        /// Adds a point from the active tab; input of (0, 0) in either form is rejected. The point
-        /// is written into the FieldSet at its Index, any row with the same Index is removed, and
-        /// the new row goes before the first row whose Index is equal or greater, else at the end;
-        /// e.g. rows with Index 2, 5, 9 and a new Index 6 give 2, 5, 6, 9.
+        /// Adds a point from the active tab; input that comes to radius 0, so the origin, is
+        /// rejected in either form. The point is written into the FieldSet at its Index, any row
+        /// with the same Index is removed, and the new row goes before the first row whose Index is
+        /// equal or greater, else at the end; e.g. rows with Index 2, 5, 9 and a new Index 6 give
+        /// 2, 5, 6, 9.
         /// </summary>
         private void btnAdd_Click(object sender, RoutedEventArgs e)
         {
@@ -298,7 +315,7 @@ namespace CaltaRix
                     return;
                 }
 
-                if (x == 0 && y == 0)
+                if (Utility.MathHelper.GetRadialDistanceOfPoint(x, y) == 0)
                 {
                     MessageBox.Show("插入点非法！");
                     return;
@@ -361,7 +378,7 @@ namespace CaltaRix
                     return;
                 }
 
-                if (radialDistance == 0 && angle == 0)
+                if ((int)radialDistance == 0)
                 {
                     MessageBox.Show("插入点非法！");
                     return;

@@ -91,7 +91,7 @@ namespace CaltaRix
         {
             // The default (300, 300) stands until the first resize. The callback runs only when
             // the value actually changes, so a canvas whose centre lands on the default is not
-            // redrawn by it.
+            // redrawn by it; RectWindow_SizeChanged draws the sketch in that case.
             OriginProperty=DependencyProperty.Register("Origin", typeof(System.Windows.Point),typeof(RectWindow),
             new FrameworkPropertyMetadata(new System.Windows.Point(300, 300),
               FrameworkPropertyMetadataOptions.AffectsArrange | FrameworkPropertyMetadataOptions.AffectsRender, OriginChangeCallback));
@@ -119,6 +119,9 @@ namespace CaltaRix
             this.srnRectHeight = rectCanvas.RenderSize.Height / 2;
 
             this.Origin = new Point(this.rectCanvas.RenderSize.Width/ 2, this.rectCanvas.RenderSize.Height / 2);
+            // An unchanged Origin runs no callback, as when a 600x600 canvas first lays out at the
+            // default centre, so the sketch is drawn here as well.
+            this.UpdateRect();
         }
         /// <summary>
         /// Lays out seven lines: the top and bottom edges split into left and right parts, the two
@@ -311,9 +314,11 @@ namespace CaltaRix
         {
             try
             {
-                bool res = double.TryParse(tbLenth.Text, out length);
+                double value;
+                bool res = double.TryParse(tbLenth.Text, out value);
                 if (res)
                 {
+                    this.length = value;
                     // Length is checked against the wider of the two widths, since that side
                     // reaches farthest from the centre.
                     double maxWidth = Math.Max(this.leftWidth, this.rightWidth);
@@ -325,11 +330,10 @@ namespace CaltaRix
                         // limit of 5000 and widths of 1000, typing 6000 gives √(6000²+1000²)≈6083,
                         // so length becomes √(5000²−1000²)≈4898.98.
                         this.length = Math.Sqrt(App.FieldMaxRadialDistance * App.FieldMaxRadialDistance - maxWidth * maxWidth);
-                        // The clamped value is written back with two decimals. In this method the
-                        // sketch is redrawn only on this path.
+                        // The clamped value is written back with two decimals.
                         this.tbLenth.Text = this.length.ToString("F2");
-                        this.UpdateRect();
                     }
+                    this.UpdateRect();
                 }
                 else
                 {
@@ -346,9 +350,11 @@ namespace CaltaRix
         {
             try
             {
-                bool res = double.TryParse(tbLeftLenth.Text, out leftWidth);
+                double value;
+                bool res = double.TryParse(tbLeftLenth.Text, out value);
                 if (res)
                 {
+                    this.leftWidth = value;
                     // Left width is checked against length alone; the right width plays no part
                     // here.
                     double radialLenth = Math.Sqrt(this.length * this.length + leftWidth * leftWidth);
@@ -358,8 +364,8 @@ namespace CaltaRix
                         // √(5000²−4000²)=3000.
                         this.leftWidth = Math.Sqrt(App.FieldMaxRadialDistance * App.FieldMaxRadialDistance - this.length * this.length);
                         this.tbLeftLenth.Text = this.leftWidth.ToString("F2");
-                        this.UpdateRect();
                     }
+                    this.UpdateRect();
                 }
                 else
                 {
@@ -376,17 +382,19 @@ namespace CaltaRix
         {
             try
             {
-                bool res = double.TryParse(tbRightLenth.Text, out rightWidth);
+                double value;
+                bool res = double.TryParse(tbRightLenth.Text, out value);
                 if (res)
                 {
+                    this.rightWidth = value;
                     // Same clamp as for the left width, checked against length only.
                     double radialLenth = Math.Sqrt(this.length * this.length + rightWidth * rightWidth);
                     if (radialLenth > App.FieldMaxRadialDistance)
                     {
                         this.rightWidth = Math.Sqrt(App.FieldMaxRadialDistance * App.FieldMaxRadialDistance - this.length * this.length);
                         this.tbRightLenth.Text = this.rightWidth.ToString("F2");
-                        this.UpdateRect();
                     }
+                    this.UpdateRect();
                 }
                 else
                 {

@@ -275,6 +275,7 @@ namespace CaltaRix
                         break;
                     }
                 }
+                udpClient.Close();
                 if (findDevice)
                 {
                     myDelegateWithoutParameter = () =>
@@ -309,6 +310,7 @@ namespace CaltaRix
             }
             catch
             {
+                udpClient.Close();
                 myDelegateWithoutParameter = () =>
                 {
                     progressBarFind.IsIndeterminate = false;
@@ -603,11 +605,12 @@ namespace CaltaRix
             int localRank = selectRadarInfo.GetLocalIPRank();
 
             // An address counts as free only when ping reports DestinationHostUnreachable;
-            // successes and timeouts move on to the next host. These pings run synchronously on
-            // the UI thread.
+            // successes and timeouts move on to the next host, and with no free host the match
+            // fails. These pings run synchronously on the UI thread.
             Ping ping = new Ping();
             PingReply pingReply;
             int maxIP = 0;
+            bool isFree = false;
             if (localRank == 0)
             {
                 // Host numbers 2 to 0xFFFFFD fill the last three bytes, and only the first byte
@@ -621,6 +624,7 @@ namespace CaltaRix
                     pingReply = ping.Send(new IPAddress(ipAddr));
                     if (pingReply.Status == IPStatus.DestinationHostUnreachable)
                     {
+                        isFree = true;
                         break;
                     }
                 }
@@ -641,6 +645,7 @@ namespace CaltaRix
                     pingReply = ping.Send(new IPAddress(ipAddr));
                     if (pingReply.Status == IPStatus.DestinationHostUnreachable)
                     {
+                        isFree = true;
                         break;
                     }
                 }
@@ -658,6 +663,7 @@ namespace CaltaRix
                     pingReply = ping.Send(new IPAddress(ipAddr));
                     if (pingReply.Status == IPStatus.DestinationHostUnreachable)
                     {
+                        isFree = true;
                         break;
                     }
                 }
@@ -667,6 +673,11 @@ namespace CaltaRix
                 subNetMask[3] = 0;
             }
             else
+            {
+                System.Windows.MessageBox.Show("自动修改IP失败");
+                return;
+            }
+            if (!isFree)
             {
                 System.Windows.MessageBox.Show("自动修改IP失败");
                 return;

@@ -791,7 +791,7 @@ namespace CaltaRix.Models
             MotorSpeed = other.MotorSpeed;
             AngleResolution = other.AngleResolution;
 
-            TrailOptimizeLevel = 12;
+            TrailOptimizeLevel = other.TrailOptimizeLevel;
 
             WorkMode = other.WorkMode;
             ScanTimes = other.ScanTimes;

@@ -15,7 +15,7 @@ namespace CaltaRix.Utility
     {
         /// <summary>
         /// Tolerance in degrees used by IsPointOnLine. Other checks here use their own literals
-        /// (1e-5 and 0.00001 degrees, 1e-15 in length, 0.01 in bounds).
+        /// (1e-5 and 0.00001 degrees, 1e-10 of a length, 0.01 in bounds).
         /// </summary>
         public static double MinimumError = 1E-10;
 
@@ -1044,6 +1044,21 @@ namespace CaltaRix.Utility
             {
                 if (distance <= radius)
                 {
+                    if (b == 0)//竖直线 x = -c/a，y 不能由直线方程求出
+                    {
+                        double xv = -c / a;
+                        double dv = radius * radius - (xv - circleCenter.X) * (xv - circleCenter.X);
+                        if (dv > 0)
+                        {
+                            points.Add(new Point() { X = xv, Y = circleCenter.Y - Math.Sqrt(dv) });
+                            points.Add(new Point() { X = xv, Y = circleCenter.Y + Math.Sqrt(dv) });
+                        }
+                        else if (dv == 0)
+                        {
+                            points.Add(new Point() { X = xv, Y = circleCenter.Y });
+                        }
+                        return points;
+                    }
                     double q = a * a + b * b;
                     double w = 2 * a * c + 2 * a * b * circleCenter.Y - 2 * b * b * circleCenter.X;
                     double l = (b * b * circleCenter.X * circleCenter.X) + (c * c) + (b * b * circleCenter.Y * circleCenter.Y) + (2 * b * c * circleCenter.Y) - (b * b * radius * radius);
@@ -1051,7 +1066,7 @@ namespace CaltaRix.Utility
                     if (d > 0)//有两个根
                     {
                         double x1 = (-w - Math.Sqrt(d)) / (2 * q);
-                        // y is recovered from the line as -(a x + c) / b.
+                        // y is recovered from the line as -(a x + c) / b; b is not 0 here.
                         double y1 = (-a * x1 / b) - c / b;
                         double x2 = (-w + Math.Sqrt(d)) / (2 * q);
                         double y2 = (-a * x2 / b) - c / b;
@@ -1121,9 +1136,11 @@ namespace CaltaRix.Utility
                 return CalcLineCircleIntersectionPoints(k,l,m,circle1Center,radius1);
             }else if (distance == distanceDiff)//圆内相切时
             {
+                // The tangency point lies radius1 from circle 1's centre: towards circle 2 when
+                // circle 2 is the smaller, away from it when circle 1 is the smaller.
                 Vector v = circle2Center - circle1Center;
                 v.Normalize();
-                return new List<Point>() { circle1Center + v * Math.Abs(radius1-radius2) };
+                return new List<Point>() { circle1Center + v * (radius1 > radius2 ? radius1 : -radius1) };
             }
             else//圆作包含或者不包含操作
             {
@@ -1138,8 +1155,9 @@ namespace CaltaRix.Utility
             double distance1 = Math.Sqrt((linePoint.X - lineEndPoint1.X) * (linePoint.X - lineEndPoint1.X) + (linePoint.Y - lineEndPoint1.Y) * (linePoint.Y - lineEndPoint1.Y));
             double distance2 = Math.Sqrt((linePoint.X - lineEndPoint2.X) * (linePoint.X - lineEndPoint2.X) + (linePoint.Y - lineEndPoint2.Y) * (linePoint.Y - lineEndPoint2.Y));
             // A point lies on the segment exactly when its distances to the two ends add up to the
-            // segment length; any point off the segment makes the sum larger.
-            if (Math.Abs(distance1 + distance2 - distance) < 1E-15)//三角形形成线段
+            // segment length; any point off the segment makes the sum larger. The sum may differ
+            // by square-root rounding, so up to 1e-10 of the length is allowed.
+            if (Math.Abs(distance1 + distance2 - distance) <= 1E-10 * distance)//三角形形成线段
                 return true;
             else
                 return false;

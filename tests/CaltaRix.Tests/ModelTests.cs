@@ -82,6 +82,23 @@ namespace CaltaRix.Tests
         }
 
         [Fact]
+        public void OpenedProjectKeepsTrailFilterLevel()
+        {
+            // A CE project copies no field sets, so no WPF type is reached.
+            ProjectSerialize[] pair = new ProjectSerialize[2];
+            for (int k = 0; k < 2; k++)
+            {
+                pair[k] = (ProjectSerialize)RuntimeHelpers.GetUninitializedObject(typeof(ProjectSerialize));
+                pair[k].MN = new byte[40]; pair[k].SN = new byte[32];
+                pair[k].FirmVersion = new byte[4]; pair[k].HardVersion = new byte[4];
+            }
+            pair[1].ModelNumber = "YB27-15CE";
+            pair[1].TrailOptimizeLevel = 5;
+            pair[0].Copy(pair[1]);
+            Assert.Equal(5, pair[0].TrailOptimizeLevel);
+        }
+
+        [Fact]
         public void AngleIndexRoundsAndWraps()
         {
             Assert.Equal(111, MathHelper.GetAngleIndex(10.3, 0.5, -45));
