@@ -381,26 +381,26 @@ namespace CaltaRix
         {
             // Four-byte big-endian id at data bytes 0-3; 00 00 00 02 gives id 2. MotorSpeedPar
             // turns the id into a value, and WriteDevicePars converts it back with GetIdFromValue.
-            int motorSpeed = (infoFrame.Data[0] << 24) + (infoFrame.Data[1] << 16) + (infoFrame.Data[2] << 8) + infoFrame.Data[3];
-            ps.MotorSpeed = new MotorSpeedPar(motorSpeed).Value;
-            int angleResolution = (infoFrame.Data[4] << 24) + (infoFrame.Data[5] << 16) + (infoFrame.Data[6] << 8) + infoFrame.Data[7];
-            ps.AngleResolution = new AngleResolutionPar(angleResolution).Value;
+            int motorSpeedId = (infoFrame.Data[0] << 24) + (infoFrame.Data[1] << 16) + (infoFrame.Data[2] << 8) + infoFrame.Data[3];
+            ps.MotorSpeed = new MotorSpeedPar(motorSpeedId).Value;
+            int angleResolutionId = (infoFrame.Data[4] << 24) + (infoFrame.Data[5] << 16) + (infoFrame.Data[6] << 8) + infoFrame.Data[7];
+            ps.AngleResolution = new AngleResolutionPar(angleResolutionId).Value;
             ps.BaudRate = infoFrame.Data[8];
             // The serial resolution id is a single byte, unlike the 4-byte main resolution.
-            int an232 = (infoFrame.Data[9] );
-            ps.AngleResolution232 = new AngleResolutionPar(an232).Value;
+            int angleResolution232Id = infoFrame.Data[9];
+            ps.AngleResolution232 = new AngleResolutionPar(angleResolution232Id).Value;
             ps.TrailOptimizeLevel = infoFrame.Data[10];
             ps.FrontJumpOptimizeLevel = infoFrame.Data[11];
         }
         private void ParseDevicePars(InfoFrame infoFrame,ProjectSerialize psPar)
         {
-            int motorSpeed = (infoFrame.Data[0] << 24) + (infoFrame.Data[1] << 16) + (infoFrame.Data[2] << 8) + infoFrame.Data[3];
-            psPar.MotorSpeed = new MotorSpeedPar(motorSpeed).Value;
-            int angleResolution = (infoFrame.Data[4] << 24) + (infoFrame.Data[5] << 16) + (infoFrame.Data[6] << 8) + infoFrame.Data[7];
-            psPar.AngleResolution = new AngleResolutionPar(angleResolution).Value;
+            int motorSpeedId = (infoFrame.Data[0] << 24) + (infoFrame.Data[1] << 16) + (infoFrame.Data[2] << 8) + infoFrame.Data[3];
+            psPar.MotorSpeed = new MotorSpeedPar(motorSpeedId).Value;
+            int angleResolutionId = (infoFrame.Data[4] << 24) + (infoFrame.Data[5] << 16) + (infoFrame.Data[6] << 8) + infoFrame.Data[7];
+            psPar.AngleResolution = new AngleResolutionPar(angleResolutionId).Value;
             psPar.BaudRate = infoFrame.Data[8];
-            int an232 = (infoFrame.Data[9]);
-            psPar.AngleResolution232 = new AngleResolutionPar(an232).Value;
+            int angleResolution232Id = infoFrame.Data[9];
+            psPar.AngleResolution232 = new AngleResolutionPar(angleResolution232Id).Value;
             psPar.TrailOptimizeLevel = infoFrame.Data[10];
             psPar.FrontJumpOptimizeLevel = infoFrame.Data[11];
 

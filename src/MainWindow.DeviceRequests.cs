@@ -30,11 +30,11 @@ namespace CaltaRix
         /// <param name="psPar">保存读回数据的对象</param>
         private void ParseField3(FieldData fieldData,  ProjectSerialize psPar)
         {
-            var dd = psPar.FieldSets[fieldData.FsIndex - 1].Field3DefinedDistances;
-            var ds = psPar.FieldSets[fieldData.FsIndex - 1].Field3AllDistances;
+            var Field3DefinedDistances = psPar.FieldSets[fieldData.FsIndex - 1].Field3DefinedDistances;
+            var Field3AllDistances = psPar.FieldSets[fieldData.FsIndex - 1].Field3AllDistances;
 
-            Array.Copy(fieldData.Data, dd, fieldData.DataCount);
-            Array.Copy(fieldData.Data, ds, fieldData.DataCount);
+            Array.Copy(fieldData.Data, Field3DefinedDistances, fieldData.DataCount);
+            Array.Copy(fieldData.Data, Field3AllDistances, fieldData.DataCount);
         }
 
         /// <summary>
@@ -791,21 +791,21 @@ namespace CaltaRix
         /// <param name="infoFrame">载荷数据</param>
         private void ParseFitTimes(InfoFrame infoFrame)
         {
-            int startAddress = 0x00040000 + 8;
+            int fitTimesAddress = 0x00040000 + 8;
 
             int addr = (infoFrame.Data[0] << 24) + (infoFrame.Data[1] << 16) + (infoFrame.Data[2] << 8) + infoFrame.Data[3];
 
             int lenth = (infoFrame.Data[4] << 24) + (infoFrame.Data[5] << 16) + (infoFrame.Data[6] << 8) + infoFrame.Data[7];
 
-            int startIndex = (addr - startAddress)/2;
+            int startIndex = (addr - fitTimesAddress)/2;
 
-            int fitIndex;
+            int fitValue;
 
             for(int i = 0; i < (lenth/2) && (startIndex + i) < (samplePoints.RechoMaxFitIndex+2); i++)
             {
-                fitIndex = infoFrame.Data[8 + 2 * i] + (infoFrame.Data[9 + 2*i] << 8);
+                fitValue = infoFrame.Data[8 + 2 * i] + (infoFrame.Data[9 + 2*i] << 8);
 
-                samplePoints.SetRechoFitTimesAt(startIndex + i, fitIndex);
+                samplePoints.SetRechoFitTimesAt(startIndex + i, fitValue);
             }
         }
 

@@ -22,138 +22,138 @@ namespace CaltaRix
             int input2 = diagState.Input2;
             int input3 = diagState.Input3;
             int input4 = diagState.Input4;
-            // FsIndex is split into decimal digits, e.g. FsIndex 13 gives num 1 and num2 3.
-            int num = diagState.FsIndex / 10;
-            int num2 = diagState.FsIndex % 10;
+            // FsIndex is split into decimal digits, e.g. FsIndex 13 gives tensDigit 1 and unitsDigit 3.
+            int tensDigit = diagState.FsIndex / 10;
+            int unitsDigit = diagState.FsIndex % 10;
             if (input1 == 1)
             {
-                imgInput1.Source = (ImageSource)(BitmapImage)this.Resources["I1_ON"];
+                imgInput1.Source = (BitmapImage)this.Resources["I1_ON"];
             }
             else if (input1 == 2)
             {
-                imgInput1.Source = (ImageSource)(BitmapImage)this.Resources["I1_OFF"];
+                imgInput1.Source = (BitmapImage)this.Resources["I1_OFF"];
             }
             else
             {
-                imgInput1.Source = (ImageSource)(BitmapImage)this.Resources["I1_X"];
+                imgInput1.Source = (BitmapImage)this.Resources["I1_X"];
             }
             if (input2 == 1)
             {
-                imgInput2.Source = (ImageSource)(BitmapImage)this.Resources["I2_ON"];
+                imgInput2.Source = (BitmapImage)this.Resources["I2_ON"];
             }
             else if (input2 == 2)
             {
-                imgInput2.Source = (ImageSource)(BitmapImage)this.Resources["I2_OFF"];
+                imgInput2.Source = (BitmapImage)this.Resources["I2_OFF"];
             }
             else
             {
-                imgInput2.Source = (ImageSource)(BitmapImage)this.Resources["I2_X"];
+                imgInput2.Source = (BitmapImage)this.Resources["I2_X"];
             }
             if (input3 == 1)
             {
-                imgInput3.Source = (ImageSource)(BitmapImage)this.Resources["I3_ON"];
+                imgInput3.Source = (BitmapImage)this.Resources["I3_ON"];
             }
             else if (input3 == 2)
             {
-                imgInput3.Source = (ImageSource)(BitmapImage)this.Resources["I3_OFF"];
+                imgInput3.Source = (BitmapImage)this.Resources["I3_OFF"];
             }
             else
             {
-                imgInput3.Source = (ImageSource)(BitmapImage)this.Resources["I3_X"];
+                imgInput3.Source = (BitmapImage)this.Resources["I3_X"];
             }
             if (input4 == 1)
             {
-                imgInput4.Source = (ImageSource)(BitmapImage)this.Resources["I4_ON"];
+                imgInput4.Source = (BitmapImage)this.Resources["I4_ON"];
             }
             else if (input4 == 2)
             {
-                imgInput4.Source = (ImageSource)(BitmapImage)this.Resources["I4_OFF"];
+                imgInput4.Source = (BitmapImage)this.Resources["I4_OFF"];
             }
             else
             {
-                imgInput4.Source = (ImageSource)(BitmapImage)this.Resources["I4_X"];
+                imgInput4.Source = (BitmapImage)this.Resources["I4_X"];
             }
             // The tens digit has only two images: D0 for zero and D1 for any other value.
-            if (num == 0)
+            if (tensDigit == 0)
             {
-                imgD0.Source = (ImageSource)(BitmapImage)this.Resources["D0"];
+                imgD0.Source = (BitmapImage)this.Resources["D0"];
             }
             else
             {
-                imgD0.Source = (ImageSource)(BitmapImage)this.Resources["D1"];
+                imgD0.Source = (BitmapImage)this.Resources["D1"];
             }
-            if (num2 == 0)
+            if (unitsDigit == 0)
             {
-                imgD1.Source = (ImageSource)(BitmapImage)this.Resources["D0"];
+                imgD1.Source = (BitmapImage)this.Resources["D0"];
             }
-            else if (num2 == 1)
+            else if (unitsDigit == 1)
             {
-                imgD1.Source = (ImageSource)(BitmapImage)this.Resources["D1"];
+                imgD1.Source = (BitmapImage)this.Resources["D1"];
             }
-            else if (num2 == 2)
+            else if (unitsDigit == 2)
             {
-                imgD1.Source = (ImageSource)(BitmapImage)this.Resources["D2"];
+                imgD1.Source = (BitmapImage)this.Resources["D2"];
             }
-            else if (num2 == 3)
+            else if (unitsDigit == 3)
             {
-                imgD1.Source = (ImageSource)(BitmapImage)this.Resources["D3"];
+                imgD1.Source = (BitmapImage)this.Resources["D3"];
             }
-            else if (num2 == 4)
+            else if (unitsDigit == 4)
             {
-                imgD1.Source = (ImageSource)(BitmapImage)this.Resources["D4"];
+                imgD1.Source = (BitmapImage)this.Resources["D4"];
             }
-            else if (num2 == 5)
+            else if (unitsDigit == 5)
             {
-                imgD1.Source = (ImageSource)(BitmapImage)this.Resources["D5"];
+                imgD1.Source = (BitmapImage)this.Resources["D5"];
             }
-            else if (num2 == 6)
+            else if (unitsDigit == 6)
             {
-                imgD1.Source = (ImageSource)(BitmapImage)this.Resources["D6"];
+                imgD1.Source = (BitmapImage)this.Resources["D6"];
             }
-            else if (num2 == 7)
+            else if (unitsDigit == 7)
             {
-                imgD1.Source = (ImageSource)(BitmapImage)this.Resources["D7"];
+                imgD1.Source = (BitmapImage)this.Resources["D7"];
             }
-            else if (num2 == 8)
+            else if (unitsDigit == 8)
             {
-                imgD1.Source = (ImageSource)(BitmapImage)this.Resources["D8"];
+                imgD1.Source = (BitmapImage)this.Resources["D8"];
             }
             else
             {
-                imgD1.Source = (ImageSource)(BitmapImage)this.Resources["D9"];
+                imgD1.Source = (BitmapImage)this.Resources["D9"];
             }
             // Outputs and the fault output are ON only for the value 1; any other value shows OFF.
             if (diagState.Out1 == 1)
             {
-                imgOut1.Source = (ImageSource)(BitmapImage)this.Resources["O1_ON"];
+                imgOut1.Source = (BitmapImage)this.Resources["O1_ON"];
             }
             else
             {
-                imgOut1.Source = (ImageSource)(BitmapImage)this.Resources["O1_OFF"];
+                imgOut1.Source = (BitmapImage)this.Resources["O1_OFF"];
             }
             if (diagState.Out2 == 1)
             {
-                imgOut2.Source = (ImageSource)(BitmapImage)this.Resources["O2_ON"];
+                imgOut2.Source = (BitmapImage)this.Resources["O2_ON"];
             }
             else
             {
-                imgOut2.Source = (ImageSource)(BitmapImage)this.Resources["O2_OFF"];
+                imgOut2.Source = (BitmapImage)this.Resources["O2_OFF"];
             }
             if (diagState.Out3 == 1)
             {
-                imgOut3.Source = (ImageSource)(BitmapImage)this.Resources["O3_ON"];
+                imgOut3.Source = (BitmapImage)this.Resources["O3_ON"];
             }
             else
             {
-                imgOut3.Source = (ImageSource)(BitmapImage)this.Resources["O3_OFF"];
+                imgOut3.Source = (BitmapImage)this.Resources["O3_OFF"];
             }
             if (diagState.FaultOut == 1)
             {
-                imgFault.Source = (ImageSource)(BitmapImage)this.Resources["F_ON"];
+                imgFault.Source = (BitmapImage)this.Resources["F_ON"];
             }
             else
             {
-                imgFault.Source = (ImageSource)(BitmapImage)this.Resources["F_OFF"];
+                imgFault.Source = (BitmapImage)this.Resources["F_OFF"];
             }
         }
 

@@ -521,7 +521,7 @@ namespace CaltaRix
 
                         //主动防护
                         case 51:
-                            var nRes = 0;
+                            var ninetyDistance = 0;
                             var ninetyTotalDistance = 0;
                             ninetyEchoCount = 0;
                             twoSevenZeroHighEchoCount = 0;
@@ -549,28 +549,28 @@ namespace CaltaRix
                                         pointCount = radarDriver.PointsCount;
                                     }
                                     //距离绝对值
-                                    nRes = Distances[(int)(135.0 / angleResolution)];
+                                    ninetyDistance = Distances[(int)(135.0 / angleResolution)];
                                     //强度绝对值
-                                    var IntensityNinety = Intensitys[(int)(135.0 / angleResolution)];
+                                    var ninetyIntensity = Intensitys[(int)(135.0 / angleResolution)];
 
                                     //距离相对值 
                                     if (nIndex == 0)
                                     {
-                                        ninetyMinDistance = nRes;
-                                        ninetyMaxDistance = nRes;
+                                        ninetyMinDistance = ninetyDistance;
+                                        ninetyMaxDistance = ninetyDistance;
                                     }
-                                    if (ninetyMinDistance > nRes)
+                                    if (ninetyMinDistance > ninetyDistance)
                                     {
-                                        ninetyMinDistance = nRes;
+                                        ninetyMinDistance = ninetyDistance;
                                     }
-                                    if (ninetyMaxDistance < nRes)
+                                    if (ninetyMaxDistance < ninetyDistance)
                                     {
-                                        ninetyMaxDistance = nRes;
+                                        ninetyMaxDistance = ninetyDistance;
                                     }
-                                    ninetyTotalDistance += nRes;
+                                    ninetyTotalDistance += ninetyDistance;
 
                                     //校准方法
-                                    if ((IntensityNinety >= 10000 && IntensityNinety <= 20000))
+                                    if ((ninetyIntensity >= 10000 && ninetyIntensity <= 20000))
                                     {
                                         ninetyEchoCount++;
                                     }
@@ -1438,7 +1438,7 @@ namespace CaltaRix
                                 // big-endian, then count big-endian distances, then count
                                 // big-endian intensities. For example, with a count of 3 the
                                 // distances are at bytes 3–8 and the intensities at bytes 9–14.
-                                baseCount = (int)infoFrame.Data[0];
+                                baseCount = infoFrame.Data[0];
                                 baseValue = (infoFrame.Data[1] << 8) + infoFrame.Data[2];//有效基准数组
                                 // The arrays are only replaced when too short, so they may be
                                 // longer than baseCount. Entries beyond baseCount are stale.

@@ -554,12 +554,11 @@ namespace CaltaRix
                             infoFrame.Initialize();
                             break;
                         case (int)CMDMODE.CMD_READ_MEANINFO:
-                            // These names hold single values, not sums. The two below take one
-                            // point of the current scan, and dTwoSeventyEchoSum adds that point's
-                            // distance over all scans.
-                            int dAbsDistanceSum = 0;
-                            int dAbsIntensitySum = 0;
-                            int dTwoSeventyEchoSum = 0;
+                            // The two below take one point of the current scan, and
+                            // ninetyTotalDistance adds that point's distance over all scans.
+                            int ninetyDistance = 0;
+                            int ninetyIntensity = 0;
+                            int ninetyTotalDistance = 0;
                             ninetyEchoCount = 0;
                             twoSevenZeroHighEchoCount = 0;
                             for (int i = 0; i < absRelEchoCount; i++)
@@ -588,27 +587,27 @@ namespace CaltaRix
                                 // Index of the point 135 degrees into the sweep, e.g. 135 / 0.5 =
                                 // 270. The cast truncates, and the index must stay below the 3000
                                 // entries of the read arrays.
-                                dAbsDistanceSum = arrReadDistance[(int)(135d / angleResolution)];
-                                dAbsIntensitySum = arrReadIntensity[(int)(135d / angleResolution)];
+                                ninetyDistance = arrReadDistance[(int)(135d / angleResolution)];
+                                ninetyIntensity = arrReadIntensity[(int)(135d / angleResolution)];
                                 if (i == 0)
                                 {
-                                    ninetyMinDistance = dAbsDistanceSum;
-                                    ninetyMaxDistance = dAbsDistanceSum;
+                                    ninetyMinDistance = ninetyDistance;
+                                    ninetyMaxDistance = ninetyDistance;
                                 }
-                                if (ninetyMinDistance > dAbsDistanceSum)
+                                if (ninetyMinDistance > ninetyDistance)
                                 {
-                                    ninetyMinDistance = dAbsDistanceSum;
+                                    ninetyMinDistance = ninetyDistance;
                                 }
-                                if (ninetyMaxDistance < dAbsDistanceSum)
+                                if (ninetyMaxDistance < ninetyDistance)
                                 {
-                                    ninetyMaxDistance = dAbsDistanceSum;
+                                    ninetyMaxDistance = ninetyDistance;
                                 }
 
-                                dTwoSeventyEchoSum += dAbsDistanceSum;
+                                ninetyTotalDistance += ninetyDistance;
                                 // A scan counts toward ninetyEchoCount when the intensity at that
                                 // point is between 10000 and 20000 inclusive. b90Echo below needs
                                 // every scan to count.
-                                if (dAbsIntensitySum >= 10000 && dAbsIntensitySum <= 20000)
+                                if (ninetyIntensity >= 10000 && ninetyIntensity <= 20000)
                                 {
                                     ninetyEchoCount += 1;
                                 }
@@ -633,7 +632,7 @@ namespace CaltaRix
 
                             // Mean of the per-scan distances at that index, e.g. 100 scans summing
                             // to 400000 give 4000.
-                            ninetyMeanDistance = dTwoSeventyEchoSum / absRelEchoCount;
+                            ninetyMeanDistance = ninetyTotalDistance / absRelEchoCount;
                             twoSevenZeroHighEchoCount = twoSevenZeroHighEchoCount / absRelEchoCount;
                             ninetyAbsDistanceDlt = ninetyMeanDistance - ninetyStdDistance;
                             minMeanDistanceDlt = ninetyMinDistance - ninetyMeanDistance;
@@ -646,7 +645,7 @@ namespace CaltaRix
                             b90Echo = (ninetyEchoCount == absRelEchoCount);
                             // Compares the per-scan share of high-intensity points with the limit,
                             // e.g. 27 of 541 points is 0.0499, which passes a limit of 0.05.
-                            b270Echo = (((double)twoSevenZeroHighEchoCount * 1.0 / pointCount) <= twoSevenZeroHighEchoStdPercent);
+                            b270Echo = ((twoSevenZeroHighEchoCount * 1.0 / pointCount) <= twoSevenZeroHighEchoStdPercent);
 
                             myDelegate = delegate ()
                             {
@@ -661,9 +660,9 @@ namespace CaltaRix
                                 tb90EchoCount.Text = ninetyEchoCount.ToString();
                                 // P1 formats a fraction as a percentage with one decimal in the
                                 // current culture, e.g. 0.953 as 95.3 %.
-                                tb90EchoPercent.Text = ((double)(ninetyEchoCount) * 1.0 / absRelEchoCount).ToString("P1");
+                                tb90EchoPercent.Text = (ninetyEchoCount * 1.0 / absRelEchoCount).ToString("P1");
                                 tb270EchoCount.Text = twoSevenZeroHighEchoCount.ToString();
-                                tb270EchoPercent.Text = ((double)(twoSevenZeroHighEchoCount) * 1.0 / pointCount).ToString("P1");
+                                tb270EchoPercent.Text = (twoSevenZeroHighEchoCount * 1.0 / pointCount).ToString("P1");
 
                                 imgAbsDistaneResult.Source = bAbsDistance ? new BitmapImage(new Uri("pack://application:,,,/CaltaRix;component/Assets/Images/Yes.png")) :
                                                                         new BitmapImage(new Uri("pack://application:,,,/CaltaRix;component/Assets/Images/No.png"));
@@ -1651,7 +1650,7 @@ namespace CaltaRix
                                         // 6 is 141 minus 135, the angle between the two indices.
                                         // The distance at 141 degrees is scaled by cos 6°, e.g.
                                         // 1000 × 0.99452 ≈ 994.5.
-                                        intensityCalibrateBlackDistance = avgDistance[intensityCalibrateBlackIndex] * Math.Cos(pa * 3.141592653589793 / 180);
+                                        intensityCalibrateBlackDistance = avgDistance[intensityCalibrateBlackIndex] * Math.Cos(pa * Math.PI / 180);
                                         // The parameter is the intensity excess per unit of
                                         // distance gap, truncated toward zero, e.g. (12000 − 2000)
                                         // / |994.5 − 980| = 689.6, stored as 689.

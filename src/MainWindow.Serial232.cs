@@ -201,9 +201,9 @@ namespace CaltaRix
             // BaudRate holds the device's id for the rate, not bits per second. BaudRatePar232
             // converts it when the actual rate is needed.
             ps.BaudRate = infoFrame232.Data[0];
-            int ar = infoFrame232.Data[1];
+            int angleResolutionId = infoFrame232.Data[1];
             // The resolution arrives as an id and is stored as its value in degrees.
-            ps.AngleResolution232 = new AngleResolutionPar232(ar).Value;
+            ps.AngleResolution232 = new AngleResolutionPar232(angleResolutionId).Value;
             ps.MotorSpeed = infoFrame232.Data[2];
         }
 
@@ -249,7 +249,7 @@ namespace CaltaRix
             bool firstTime = false;
             // Receive buffer shared by all states. tmpCount is the number of valid bytes in it,
             // and each Read asks for at most the free space.
-            byte[] tmp8 = new byte[10000];
+            byte[] recvBuffer = new byte[10000];
             int tmpCount = 0;
             int counter = 0;
             int receivedCount = 0;
@@ -292,7 +292,7 @@ namespace CaltaRix
                                 // passes is joined before parsing. SerialPort.Read throws a
                                 // TimeoutException when nothing arrives within the read timeout,
                                 // which lands in the catch below.
-                                receivedCount = serialPort232.Read(tmp8, tmpCount, 10000 - tmpCount);  //数据读入缓存区
+                                receivedCount = serialPort232.Read(recvBuffer, tmpCount, 10000 - tmpCount);  //数据读入缓存区
                                 tmpCount += receivedCount;
                             }
                             catch
@@ -323,7 +323,7 @@ namespace CaltaRix
                                     break;
                                 }
                             }
-                            infoFrame232.Parse(tmp8, ref tmpCount);
+                            infoFrame232.Parse(recvBuffer, ref tmpCount);
                             if (infoFrame232.RecvAll)
                             {
 
@@ -435,7 +435,7 @@ namespace CaltaRix
                             countBack = 0;
                             try
                             {
-                                receivedCount = serialPort232.Read(tmp8, tmpCount, 10000 - tmpCount);  //数据读入缓存区
+                                receivedCount = serialPort232.Read(recvBuffer, tmpCount, 10000 - tmpCount);  //数据读入缓存区
                                 tmpCount += receivedCount;
                             }
                             catch
@@ -448,7 +448,7 @@ namespace CaltaRix
                                     break;
                                 }
                             }
-                            infoFrame232.Parse(tmp8, ref tmpCount);
+                            infoFrame232.Parse(recvBuffer, ref tmpCount);
                             if (infoFrame232.RecvAll)
                             {
 
@@ -489,7 +489,7 @@ namespace CaltaRix
                             countBack = 0;
                             try
                             {
-                                receivedCount = serialPort232.Read(tmp8, tmpCount, 10000 - tmpCount);  //数据读入缓存区
+                                receivedCount = serialPort232.Read(recvBuffer, tmpCount, 10000 - tmpCount);  //数据读入缓存区
                                 tmpCount += receivedCount;
                             }
                             catch
@@ -502,7 +502,7 @@ namespace CaltaRix
                                     break;
                                 }
                             }
-                            infoFrame232.Parse(tmp8, ref tmpCount);
+                            infoFrame232.Parse(recvBuffer, ref tmpCount);
                             if (infoFrame232.RecvAll)
                             {
                                 if (infoFrame232.IsDataCheckSumCorrect && infoFrame232.CmdType == (int)HostCmd.SET_SCAN_PAR)     //检验和正确
@@ -572,7 +572,7 @@ namespace CaltaRix
                             countBack = 0;
                             try
                             {
-                                receivedCount = serialPort232.Read(tmp8, tmpCount, 10000 - tmpCount);  //数据读入缓存区
+                                receivedCount = serialPort232.Read(recvBuffer, tmpCount, 10000 - tmpCount);  //数据读入缓存区
                                 tmpCount += receivedCount;
                             }
                             catch
@@ -585,7 +585,7 @@ namespace CaltaRix
                                     break;
                                 }
                             }
-                            infoFrame232.Parse(tmp8, ref tmpCount);
+                            infoFrame232.Parse(recvBuffer, ref tmpCount);
                             if (infoFrame232.RecvAll)
                             {
 
@@ -638,7 +638,7 @@ namespace CaltaRix
                             countBack = 0;
                             try
                             {
-                                receivedCount = serialPort232.Read(tmp8, tmpCount, 10000 - tmpCount);  //数据读入缓存区
+                                receivedCount = serialPort232.Read(recvBuffer, tmpCount, 10000 - tmpCount);  //数据读入缓存区
                                 tmpCount += receivedCount;
                             }
                             catch
@@ -651,7 +651,7 @@ namespace CaltaRix
                                     break;
                                 }
                             }
-                            infoFrame232.Parse(tmp8, ref tmpCount);
+                            infoFrame232.Parse(recvBuffer, ref tmpCount);
                             if (infoFrame232.RecvAll)
                             {
 
@@ -702,7 +702,7 @@ namespace CaltaRix
                             countBack = 0;
                             try
                             {
-                                receivedCount = serialPort232.Read(tmp8, tmpCount, 10000 - tmpCount);  //数据读入缓存区
+                                receivedCount = serialPort232.Read(recvBuffer, tmpCount, 10000 - tmpCount);  //数据读入缓存区
                                 tmpCount += receivedCount;
                             }
                             catch
@@ -715,7 +715,7 @@ namespace CaltaRix
                                     break;
                                 }
                             }
-                            infoFrame232.Parse(tmp8, ref tmpCount);
+                            infoFrame232.Parse(recvBuffer, ref tmpCount);
                             if (infoFrame232.RecvAll)
                             {
 
@@ -763,13 +763,13 @@ namespace CaltaRix
                             countBack = 0;
                             try
                             {
-                                receivedCount = serialPort232.Read(tmp8, tmpCount, 10000 - tmpCount);  //数据读入缓存区
+                                receivedCount = serialPort232.Read(recvBuffer, tmpCount, 10000 - tmpCount);  //数据读入缓存区
                                 tmpCount += receivedCount;
                             }
                             catch
                             {
                             }
-                            infoFrame232.Parse(tmp8, ref tmpCount);
+                            infoFrame232.Parse(recvBuffer, ref tmpCount);
                             if (infoFrame232.RecvAll)
                             {
                                 // Complete frames of another command are discarded, and the parser
@@ -864,7 +864,7 @@ namespace CaltaRix
                             countBack = 0;
                             try
                             {
-                                receivedCount = serialPort232.Read(tmp8, tmpCount, 10000 - tmpCount);  //数据读入缓存区
+                                receivedCount = serialPort232.Read(recvBuffer, tmpCount, 10000 - tmpCount);  //数据读入缓存区
                                 tmpCount += receivedCount;
                             }
                             catch
@@ -877,7 +877,7 @@ namespace CaltaRix
                                     break;
                                 }
                             }
-                            infoFrame232.Parse(tmp8, ref tmpCount);
+                            infoFrame232.Parse(recvBuffer, ref tmpCount);
                             if (infoFrame232.RecvAll)
                             {
 
@@ -915,7 +915,7 @@ namespace CaltaRix
                             countBack = 0;
                             try
                             {
-                                receivedCount = serialPort232.Read(tmp8, tmpCount, 10000 - tmpCount);  //数据读入缓存区
+                                receivedCount = serialPort232.Read(recvBuffer, tmpCount, 10000 - tmpCount);  //数据读入缓存区
                                 tmpCount += receivedCount;
                             }
                             catch
@@ -928,32 +928,32 @@ namespace CaltaRix
                                     break;
                                 }
                             }
-                            infoFrame232.Parse(tmp8, ref tmpCount);
+                            infoFrame232.Parse(recvBuffer, ref tmpCount);
                             if (infoFrame232.RecvAll)
                             {
 
                                 if (infoFrame232.IsDataCheckSumCorrect && infoFrame232.CmdType == (int)HostCmd.GET_DIST_INTEN_PACK)     //检验和正确
                                 {
-                                    int tmpInt = 0;
+                                    int intensity = 0;
                                     // Only indices startIndex..endIndex are written and added up.
                                     // Entries outside that range keep their earlier values.
                                     for (int i = startIndex; i <= endIndex; i++)
                                     {
                                         Distances[i] = (infoFrame232.Data[1 + (i - startIndex) * 3] << 8) + infoFrame232.Data[2 + (i - startIndex) * 3];
-                                        tmpInt = infoFrame232.Data[3 + (i - startIndex) * 3];
+                                        intensity = infoFrame232.Data[3 + (i - startIndex) * 3];
                                         // Intensity mapping, continuous at 200. A value of x up to
                                         // 200 becomes x * 25, so 200 gives 5000. Above that, 5000
                                         // + (x - 200) * 1200, so 201 gives 6200 and 255 gives
                                         // 71000.
-                                        if (tmpInt <= 200)
+                                        if (intensity <= 200)
                                         {
-                                            tmpInt = tmpInt * 25;
+                                            intensity = intensity * 25;
                                         }
                                         else
                                         {
-                                            tmpInt = ((tmpInt - 200) * 1200) + 5000;
+                                            intensity = ((intensity - 200) * 1200) + 5000;
                                         }
-                                        Intensitys[i] = tmpInt;
+                                        Intensitys[i] = intensity;
 
                                         // These totals accumulate across frames and are not
                                         // cleared in this method.

@@ -548,7 +548,6 @@ namespace CaltaRix
         /// <param name="e"></param>
         private void tbRotateAngle_KeyDown(object sender, KeyEventArgs e)
         {
-            TextBox tbRotateAngle = sender as TextBox;
             // Digits from both the number row and the keypad pass, as do Back, Delete, and the
             // keypad minus and decimal keys. The main-keyboard minus and period, Tab and the arrow
             // keys are swallowed by setting Handled.

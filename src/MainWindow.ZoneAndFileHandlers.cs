@@ -622,10 +622,10 @@ namespace CaltaRix
         {
             try
             {
-                OpenFileDialog sfd = new OpenFileDialog();
-                if ((bool)sfd.ShowDialog())
+                OpenFileDialog ofd = new OpenFileDialog();
+                if ((bool)ofd.ShowDialog())
                 {
-                    using FileStream fs = new FileStream(sfd.FileName, FileMode.Open, FileAccess.Read);
+                    using FileStream fs = new FileStream(ofd.FileName, FileMode.Open, FileAccess.Read);
                     using GZipStream gs = new GZipStream(fs, CompressionMode.Decompress);
                     BinaryFormatter bf = new BinaryFormatter();
                     bf.Binder = new ProjectSerializeBinder();
@@ -676,7 +676,7 @@ namespace CaltaRix
                                 rk.Close();
                                 rk1.Close();
 
-                                cfgFileName = sfd.FileName;
+                                cfgFileName = ofd.FileName;
                                 MessageBox.Show("打开配置成功！");
                             }
                         }
@@ -695,7 +695,7 @@ namespace CaltaRix
                             UpdateViews();
                             isInitializing = false;
 
-                            cfgFileName = sfd.FileName;
+                            cfgFileName = ofd.FileName;
                             MessageBox.Show("打开配置成功！");
                         }
                     }
