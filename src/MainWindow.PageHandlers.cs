@@ -215,7 +215,7 @@ namespace CaltaRix
         }
 
         #endregion
-        #region MyRegion
+        #region 直线度测试
 
         private void btnLineTest_Click(object sender, RoutedEventArgs e)
         {
