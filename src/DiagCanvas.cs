@@ -491,12 +491,12 @@ namespace CaltaRix
             Point origin = this.Origin;
             double angle1 = this.RotateAngle;
             double scale = this.Scale;
-            Point[] pds = fieldSet.GetFieldDefinedPoints(fieldIndex);
-            Point[] pas = fieldSet.GetFieldAllPoints(fieldIndex);
+            Point[] definedPoints = fieldSet.GetFieldDefinedPoints(fieldIndex);
+            Point[] allPoints = fieldSet.GetFieldAllPoints(fieldIndex);
             for (int i = 0; i < pointCount; i++)
             {
-                definedAidPoints[i].Point = MathHelper.PhysicPointToScreenPoint(pds[i], origin, angle1, scale);
-                allAidPoints[i].Point = MathHelper.PhysicPointToScreenPoint(pas[i], origin, angle1, scale);
+                definedAidPoints[i].Point = MathHelper.PhysicPointToScreenPoint(definedPoints[i], origin, angle1, scale);
+                allAidPoints[i].Point = MathHelper.PhysicPointToScreenPoint(allPoints[i], origin, angle1, scale);
             }
         }
 

@@ -99,8 +99,8 @@ namespace CaltaRix
         private static void OriginChangeCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             // The property is registered only on RectWindow, so this cast cannot yield null here.
-            RectWindow xc = d as RectWindow;
-            xc.UpdateRect();
+            RectWindow rectWindow = d as RectWindow;
+            rectWindow.UpdateRect();
         }
         public RectWindow()
         {

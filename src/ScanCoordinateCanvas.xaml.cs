@@ -74,7 +74,7 @@ namespace CaltaRix
         /// 25 × 0.1 = 2.5 px.
         /// </summary>
         public static readonly DependencyProperty ScaleProperty = DependencyProperty.Register(
-            "Scale", typeof(double), typeof(ScanCoordinateCanvas), new FrameworkPropertyMetadata((double)0.1,
+            "Scale", typeof(double), typeof(ScanCoordinateCanvas), new FrameworkPropertyMetadata(0.1,
             FrameworkPropertyMetadataOptions.AffectsRender | FrameworkPropertyMetadataOptions.AffectsArrange,
             new PropertyChangedCallback(ScaleChangeCallback)));
 
@@ -265,7 +265,7 @@ namespace CaltaRix
                 {
                     return;
                 }
-                drawingContext.DrawEllipse(Brushes.YellowGreen, null, new Point(Origin.X, Origin.Y), (double)25 * Scale, (double)25 * Scale);
+                drawingContext.DrawEllipse(Brushes.YellowGreen, null, new Point(Origin.X, Origin.Y), 25 * Scale, 25 * Scale);
             }
             catch (Exception e)
             {

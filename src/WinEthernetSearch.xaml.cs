@@ -186,10 +186,9 @@ namespace CaltaRix
                 };
                 Dispatcher.Invoke(myDelegateWithoutParameter);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any failure ends the search and clears bDoing so the buttons respond again.
-                var tttt = ex.Message;
                 bDoing = false;
             }
         }
