@@ -90,19 +90,19 @@ namespace CaltaRix
         public DiagCanvas()
         {
             this.Initialized += new EventHandler(DiagCanvas_Initialized);
-            this.Loaded += new RoutedEventHandler(ZoneCanvase_Loaded);
-            this.MouseDown += ZoneCanvase_MouseDown;
-            this.MouseMove += ZoneCanvase_MouseMove;
-            this.MouseUp += ZoneCanvase_MouseUp;
-            this.MouseWheel += ZoneCanvase_MouseWheel;
+            this.Loaded += new RoutedEventHandler(DiagCanvas_Loaded);
+            this.MouseDown += DiagCanvas_MouseDown;
+            this.MouseMove += DiagCanvas_MouseMove;
+            this.MouseUp += DiagCanvas_MouseUp;
+            this.MouseWheel += DiagCanvas_MouseWheel;
             this.Background = new SolidColorBrush(Colors.Transparent);
             // A System.Timers.Timer fires on a worker thread, so its handler has to marshal
             // redraws to the dispatcher.
             timer = new Timer(10);
             this.timer.Elapsed += new ElapsedEventHandler(this.Timer_Elapsed);
-            this.MouseDoubleClick += new MouseButtonEventHandler(this.ZoneCanvase_MouseDoubleClick);
+            this.MouseDoubleClick += new MouseButtonEventHandler(this.DiagCanvas_MouseDoubleClick);
             this.ClipToBounds = true;
-            this.SizeChanged += ZoneCanvase_SizeChanged;
+            this.SizeChanged += DiagCanvas_SizeChanged;
             for (int i = 0; i < 3; i++)
             {
                 fieldPolygons[i] = new StreamGeometry();
@@ -328,7 +328,7 @@ namespace CaltaRix
             scanPath.Fill = blueBrush;
         }
 
-        void ZoneCanvase_SizeChanged(object sender, SizeChangedEventArgs e)
+        void DiagCanvas_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // The clip rectangle follows the new size, and scan points are placed again because
             // the dot-mode test hides points outside the control.
@@ -338,7 +338,7 @@ namespace CaltaRix
             UpdateScanPoints();
         }
 
-        private void ZoneCanvase_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        private void DiagCanvas_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
             // Centres the origin exactly; Loaded uses two thirds of the height instead.
             this.Origin = new Point() { X = (this.RenderSize.Width) / 2, Y = (this.RenderSize.Height) / 2 };
@@ -360,7 +360,7 @@ namespace CaltaRix
         delegate void MyDelegate();
         MyDelegate myDelegate;
 
-        private void ZoneCanvase_Loaded(object sender, RoutedEventArgs e)
+        private void DiagCanvas_Loaded(object sender, RoutedEventArgs e)
         {
             Size oldSize = Size.Empty;
 
@@ -377,7 +377,7 @@ namespace CaltaRix
         /// <summary>
         /// 按照指定间距开始缩放
         /// </summary>
-        private void ZoneCanvase_MouseWheel(object sender, MouseWheelEventArgs e)
+        private void DiagCanvas_MouseWheel(object sender, MouseWheelEventArgs e)
         {
             Point pt = e.GetPosition(this);
             // The physical point under the pointer is found before the scale changes, so the
@@ -451,31 +451,31 @@ namespace CaltaRix
         {
             Point origin = this.Origin;
             Point point;
-            double angle1 = this.RotateAngle;
+            double rotateAngle = this.RotateAngle;
             double scale = this.Scale;
             Point[] points = fieldSet.GetFieldDefinedPoints(fieldIndexPar);
             StreamGeometryContext context = this.fieldPolygons[fieldIndexPar].Open();
             context.BeginFigure(origin, true, true);
-            int startI = -1;
+            int lastDefinedIndex = -1;
             Point zeroPoint = new Point(0, 0);
 
             for (int i = 0; i < pointCount; i++)
             {
                 if (points[i] != zeroPoint)
                 {
-                    point = CaltaRix.Utility.MathHelper.PhysicPointToScreenPoint(points[i], origin, angle1, scale);
-                    // startI is seeded with the first defined index, so the first point never
+                    point = CaltaRix.Utility.MathHelper.PhysicPointToScreenPoint(points[i], origin, rotateAngle, scale);
+                    // lastDefinedIndex is seeded with the first defined index, so the first point never
                     // triggers the gap check.
-                    if (startI == -1)
+                    if (lastDefinedIndex == -1)
                     {
-                        startI = i;
+                        lastDefinedIndex = i;
                     }
-                    if (i - startI > (int)(180 / App.AngleResolution))
+                    if (i - lastDefinedIndex > (int)(180 / App.AngleResolution))
                     {
                         context.BeginFigure(origin, true, true);
                     }
                     context.LineTo(point, true, true);
-                    startI = i;
+                    lastDefinedIndex = i;
                 }
             }
             context.Close();
@@ -489,14 +489,14 @@ namespace CaltaRix
         public void UpdateScreenPoints()
         {
             Point origin = this.Origin;
-            double angle1 = this.RotateAngle;
+            double rotateAngle = this.RotateAngle;
             double scale = this.Scale;
             Point[] definedPoints = fieldSet.GetFieldDefinedPoints(fieldIndex);
             Point[] allPoints = fieldSet.GetFieldAllPoints(fieldIndex);
             for (int i = 0; i < pointCount; i++)
             {
-                definedAidPoints[i].Point = MathHelper.PhysicPointToScreenPoint(definedPoints[i], origin, angle1, scale);
-                allAidPoints[i].Point = MathHelper.PhysicPointToScreenPoint(allPoints[i], origin, angle1, scale);
+                definedAidPoints[i].Point = MathHelper.PhysicPointToScreenPoint(definedPoints[i], origin, rotateAngle, scale);
+                allAidPoints[i].Point = MathHelper.PhysicPointToScreenPoint(allPoints[i], origin, rotateAngle, scale);
             }
         }
 
@@ -520,7 +520,7 @@ namespace CaltaRix
         /// <summary>
         /// 鼠标左键按下时坐标系平移
         /// </summary>
-        private void ZoneCanvase_MouseDown(object sender, MouseButtonEventArgs e)
+        private void DiagCanvas_MouseDown(object sender, MouseButtonEventArgs e)
         {
             if (e.ChangedButton != MouseButton.Left)
             {
@@ -532,7 +532,7 @@ namespace CaltaRix
             this.Cursor = Cursors.Hand;
         }
 
-        private void ZoneCanvase_MouseMove(object sender, MouseEventArgs e)
+        private void DiagCanvas_MouseMove(object sender, MouseEventArgs e)
         {
             try
             {
@@ -550,7 +550,7 @@ namespace CaltaRix
 
         }
 
-        private void ZoneCanvase_MouseUp(object sender, MouseButtonEventArgs e)
+        private void DiagCanvas_MouseUp(object sender, MouseButtonEventArgs e)
         {
             isMove = false;
             this.Cursor = Cursors.Arrow;
@@ -760,24 +760,24 @@ namespace CaltaRix
                 double rotateAngle = this.RotateAngle;
                 double scale = this.Scale;
                 Ellipse ellipse;
-                Point tp;
+                Point point;
                 if (drawMode == 0)
                 {
                     for (int i = 0; i < pointCount; i++)
                     {
                         ellipse = scanPoints[i];
-                        tp = CaltaRix.Utility.MathHelper.PhysicPointToScreenPoint(scanPointInfos[i].Point, origin, rotateAngle, scale);
+                        point = CaltaRix.Utility.MathHelper.PhysicPointToScreenPoint(scanPointInfos[i].Point, origin, rotateAngle, scale);
                         // A reading is shown only if it is not (0,0) and its screen position lies
                         // inside the control; otherwise its ellipse is collapsed.
-                        if (scanPointInfos[i].Point != new Point(0, 0) && tp.X <= this.RenderSize.Width && tp.X >= 0 && tp.Y >= 0 && tp.Y <= this.RenderSize.Height)
+                        if (scanPointInfos[i].Point != new Point(0, 0) && point.X <= this.RenderSize.Width && point.X >= 0 && point.Y >= 0 && point.Y <= this.RenderSize.Height)
                         {
                             // Canvas.SetLeft and SetTop place the top-left corner, so the radius
                             // is subtracted to centre the circle on the point.
-                            tp.X -= srnPointRadius;
-                            tp.Y -= srnPointRadius;
+                            point.X -= srnPointRadius;
+                            point.Y -= srnPointRadius;
                             ellipse.Fill = DrawTools.Brushes[scanPointInfos[i].RevisedIntensity];
-                            Canvas.SetLeft(ellipse, tp.X);
-                            Canvas.SetTop(ellipse, tp.Y);
+                            Canvas.SetLeft(ellipse, point.X);
+                            Canvas.SetTop(ellipse, point.Y);
                             ellipse.Visibility = Visibility.Visible;
                         }
                         else
@@ -796,8 +796,8 @@ namespace CaltaRix
                     polyLineContext.BeginFigure(origin, true, true);
                     for (int i = 0; i < pointCount; i++)
                     {
-                        tp = CaltaRix.Utility.MathHelper.PhysicPointToScreenPoint(scanPointInfos[i].Point, origin, rotateAngle, scale);
-                        polyLineContext.LineTo(tp, false, false);
+                        point = CaltaRix.Utility.MathHelper.PhysicPointToScreenPoint(scanPointInfos[i].Point, origin, rotateAngle, scale);
+                        polyLineContext.LineTo(point, false, false);
                     }
                     polyLineContext.Close();
                     scanPath.InvalidateVisual();

@@ -437,8 +437,6 @@ namespace CaltaRix
         /// </summary>
         public void CalcMarkLines()
         {
-            var width = this.RenderSize.Width;
-            var height = this.RenderSize.Height;
             // Passes the full view state to MathHelper; Interval, HTBDistance and VTBDistance are
             // plain fields, so changing them takes effect only at the next UpdateView.
             this.markLines = MathHelper.CalcMarkLines(Origin, RotateAngle, Interval, HTBDistance, VTBDistance, Scale, RenderSize.Width, RenderSize.Height);
@@ -788,7 +786,7 @@ namespace CaltaRix
                         // = 120, 30000 gives 200 + 25000/1200 = 220 with integer division, and
                         // anything above 55000 gives 242.
                         scanPointInfos[i].RevisedIntensity = intensitys[i] > 5000 ?
-                            intensitys[i] > 55000 ? 242 : (200 + (intensitys[i] - 5000) / 1200) : (int)(intensitys[i] / 25);
+                            intensitys[i] > 55000 ? 242 : (200 + (intensitys[i] - 5000) / 1200) : intensitys[i] / 25;
                         // Polar to Cartesian: with default settings, point 0 is at -45 degrees, so
                         // distance 1000 gives about (707.1, -707.1), and point 300 is at 0
                         // degrees, giving (1000, 0).
@@ -847,7 +845,7 @@ namespace CaltaRix
                         else
                         {
                             scanPointInfos[i].RevisedIntensity = intensitys[i] > 5000 ?
-                            intensitys[i] > 55000 ? 242 : (200 + (intensitys[i] - 5000) / 1200) : (int)(intensitys[i] / 25);
+                            intensitys[i] > 55000 ? 242 : (200 + (intensitys[i] - 5000) / 1200) : intensitys[i] / 25;
                         }
                         Point point = new Point()
                         {

@@ -269,7 +269,7 @@ namespace CaltaRix
             Point pt = e.GetPosition(this);
 
             // Holds the physical point under the cursor, computed before the scale changes.
-            Point targetScreenPoint = CaltaRix.Utility.MathHelper.ScreenPointToPhysicPoint(pt, this.Origin, this.RotateAngle, this.Scale);
+            Point phyPoint = CaltaRix.Utility.MathHelper.ScreenPointToPhysicPoint(pt, this.Origin, this.RotateAngle, this.Scale);
             if (e.Delta > 0)
             {
                 // Both directions are clamped: 0.015 halves to 0.0075 and is raised to 0.01, while
@@ -300,11 +300,11 @@ namespace CaltaRix
             // This is where the kept physical point lands at the new scale, and subtracting it
             // from the cursor position gives the shift. Setting Scale and then Origin redraws
             // twice per wheel step.
-            Point tempPhyPoint = CaltaRix.Utility.MathHelper.PhysicPointToScreenPoint(targetScreenPoint, this.Origin, this.RotateAngle, this.Scale);
+            Point newScreenPoint = CaltaRix.Utility.MathHelper.PhysicPointToScreenPoint(phyPoint, this.Origin, this.RotateAngle, this.Scale);
             this.Origin = new Point()
             {
-                X = Origin.X - tempPhyPoint.X + pt.X,
-                Y = Origin.Y - tempPhyPoint.Y + pt.Y
+                X = Origin.X - newScreenPoint.X + pt.X,
+                Y = Origin.Y - newScreenPoint.Y + pt.Y
             };
 
         }
@@ -435,7 +435,7 @@ namespace CaltaRix
                         // 200 + (intensity - 5000) / 1200, so 17000 gives 210 and 55000 gives 241.
                         // Above 55000 it is 0xf2, which is 242. DrawTools.Brushes must hold at
                         // least 243 entries for the dot drawing.
-                        scanPointInfos[i].RevisedIntensity = intensitys[i] > 5000 ? (intensitys[i] > 55000 ? 0xf2 : (200 + (int)(intensitys[i] - 5000) / 1200)) : (int)(intensitys[i] / 25);
+                        scanPointInfos[i].RevisedIntensity = intensitys[i] > 5000 ? (intensitys[i] > 55000 ? 0xf2 : (200 + (intensitys[i] - 5000) / 1200)) : intensitys[i] / 25;
                         // Point i lies at startAngle + i * angularResolution degrees, converted to
                         // radians. With startAngle -45 and distance 1000, point 0 is about (707,
                         // -707) in physical units.
@@ -484,7 +484,7 @@ namespace CaltaRix
                         }
                         else
                         {
-                            scanPointInfos[i].RevisedIntensity = intensitys[i] > 5000 ? (intensitys[i] > 55000 ? 0xf2 : (200 + (int)(intensitys[i] - 5000) / 1200)) : (int)(intensitys[i] / 25);
+                            scanPointInfos[i].RevisedIntensity = intensitys[i] > 5000 ? (intensitys[i] > 55000 ? 0xf2 : (200 + (intensitys[i] - 5000) / 1200)) : intensitys[i] / 25;
                         }
                         Point point = new Point() { X = distances[i] * Math.Cos((i * angularResolution + startAngle) * Math.PI / 180), Y = distances[i] * Math.Sin((i * angularResolution + startAngle) * Math.PI / 180) };
                         scanPointInfos[i].Point = point;

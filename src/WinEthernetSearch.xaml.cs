@@ -551,11 +551,11 @@ namespace CaltaRix
                 tbPort.Text = selectRadarInfo.PortInfo;
                 // LocalIP comes from the IPv4-only address list, so GetAddressBytes gives four
                 // bytes.
-                byte[] bb = selectRadarInfo.LocalIP.GetAddressBytes();
-                tbLocalIP1.Text = bb[0].ToString();
-                tbLocalIP2.Text = bb[1].ToString();
-                tbLocalIP3.Text = bb[2].ToString();
-                tbLocalIP4.Text = bb[3].ToString();
+                byte[] localIpBytes = selectRadarInfo.LocalIP.GetAddressBytes();
+                tbLocalIP1.Text = localIpBytes[0].ToString();
+                tbLocalIP2.Text = localIpBytes[1].ToString();
+                tbLocalIP3.Text = localIpBytes[2].ToString();
+                tbLocalIP4.Text = localIpBytes[3].ToString();
             }
         }
 

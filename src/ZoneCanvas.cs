@@ -409,7 +409,7 @@ namespace CaltaRix
             StreamGeometryContext streamGeometryContext = fieldPolygons[fieldIndex].Open();
             streamGeometryContext.BeginFigure(origin, true, true);
 
-            int ii = -1;
+            int lastDefinedIndex = -1;
             for (int i = 0; i < pointCount; ++i)
             {
                 srnDefAidPoints[i].Point = definedPoints[i].PhysicPointToScreenPoint(origin, angle, scale);
@@ -417,18 +417,18 @@ namespace CaltaRix
                 // comparing the screen point with the origin.
                 if (srnDefAidPoints[i].Point != origin)
                 {
-                    if (ii == -1)
-                        ii = i;
+                    if (lastDefinedIndex == -1)
+                        lastDefinedIndex = i;
                     // A gap of more than 180° between two neighbouring defined points starts a new
                     // figure at the origin, so one polygon never bridges across the back of the
                     // sensor. At 0.5° resolution the limit is 360 indices; points at index 10 and
                     // index 400 are split.
-                    if (i - ii > (int)(180 / App.AngleResolution))
+                    if (i - lastDefinedIndex > (int)(180 / App.AngleResolution))
                     {
                         streamGeometryContext.BeginFigure(origin, true, true);
                     }
                     streamGeometryContext.LineTo(srnDefAidPoints[i].Point, true, true);
-                    ii = i;
+                    lastDefinedIndex = i;
                 }
                 srnAllAidPoints[i].Point = allPoints[i].PhysicPointToScreenPoint(origin, angle, scale);
             }
@@ -466,7 +466,7 @@ namespace CaltaRix
 
             StreamGeometryContext streamGeometryContext = fieldPolygons[fieldIndexPar].Open();
             streamGeometryContext.BeginFigure(origin, true, true);
-            int ii = -1;
+            int lastDefinedIndex = -1;
             Point defaultPoint = new Point(0, 0);
             for (int i = 0; i < pointCount; ++i)
             {
@@ -475,16 +475,16 @@ namespace CaltaRix
                 if (pts[i] != defaultPoint)
                 {
                     point = pts[i].PhysicPointToScreenPoint(origin, angle, scale);
-                    if (ii == -1)
-                        ii = i;
+                    if (lastDefinedIndex == -1)
+                        lastDefinedIndex = i;
                     // The same 180° gap rule as in UpdateEditView applies here, so the zones of
                     // inactive fields break at the same places.
-                    if (i - ii > (int)(180 / App.AngleResolution))
+                    if (i - lastDefinedIndex > (int)(180 / App.AngleResolution))
                     {
                         streamGeometryContext.BeginFigure(origin, true, true);
                     }
                     streamGeometryContext.LineTo(point, true, true);
-                    ii = i;
+                    lastDefinedIndex = i;
                 }
             }
             streamGeometryContext.Close();
@@ -522,12 +522,12 @@ namespace CaltaRix
             Rect selectedRect = new Rect();
             // srnPointRadius is in screen pixels. Dividing by Scale gives the hit box in physical
             // units: 3 px at Scale 0.1 is a box 60 units wide.
-            double srnPointRadius1 = srnPointRadius / Scale;
+            double phyPointRadius = srnPointRadius / Scale;
             for (int i = 0; i < selectAidPoints.Count; ++i)
             {
-                selectedRect.Location = new Point { X = selectAidPoints[i].Point.X - srnPointRadius1, Y = selectAidPoints[i].Point.Y - srnPointRadius1 };
-                selectedRect.Width = 2 * srnPointRadius1;
-                selectedRect.Height = 2 * srnPointRadius1;
+                selectedRect.Location = new Point { X = selectAidPoints[i].Point.X - phyPointRadius, Y = selectAidPoints[i].Point.Y - phyPointRadius };
+                selectedRect.Width = 2 * phyPointRadius;
+                selectedRect.Height = 2 * phyPointRadius;
                 if(selectedRect.Contains(phyPoint))
                 {
                     ret = true;
@@ -553,14 +553,14 @@ namespace CaltaRix
 
             Rect selectedRect = new Rect();
             // Only the first defined point hit is selected, and (0,0) slots are never hit.
-            double srnPointRadius1 = srnPointRadius / Scale;
+            double phyPointRadius = srnPointRadius / Scale;
             Point defaultPt = new Point();
             for (int i = 0; i < App.PointCount; ++i)
             {
-                selectedRect.X = points[i].X - srnPointRadius1;
-                selectedRect.Y = points[i].Y - srnPointRadius1;
-                selectedRect.Width = 2 * srnPointRadius1;
-                selectedRect.Height = 2 * srnPointRadius1;
+                selectedRect.X = points[i].X - phyPointRadius;
+                selectedRect.Y = points[i].Y - phyPointRadius;
+                selectedRect.Width = 2 * phyPointRadius;
+                selectedRect.Height = 2 * phyPointRadius;
                 if (points[i] != defaultPt && selectedRect.Contains(position))
                 {
                     AidPoint aidPoint = new AidPoint();
@@ -916,56 +916,56 @@ namespace CaltaRix
         {
             if (markLines != null)
             {
-                List<MarkLine> markLines1 = markLines["X"];
-                Pen pen1 = new Pen(Brushes.Black, 2);
-                pen1.DashStyle = DashStyles.Solid;
-                pen1.Freeze();
+                List<MarkLine> xMarkLines = markLines["X"];
+                Pen blackPen = new Pen(Brushes.Black, 2);
+                blackPen.DashStyle = DashStyles.Solid;
+                blackPen.Freeze();
 
                 double[] dashStylePar = { 5.0, 5.0 };
                 DashStyle dashStyle = new DashStyle(dashStylePar, 0);
-                Pen pen2 = new Pen(Brushes.Red, 0.5);
-                pen2.DashStyle = dashStyle;
-                pen2.Freeze();
+                Pen redDashedPen = new Pen(Brushes.Red, 0.5);
+                redDashedPen.DashStyle = dashStyle;
+                redDashedPen.Freeze();
 
                 Typeface typeface = new Typeface(new FontFamily("Times New Roman"), FontStyles.Italic, FontWeights.ExtraBold, FontStretches.Condensed);
 
-                for (int i = 0; i < markLines1.Count; ++i)
+                for (int i = 0; i < xMarkLines.Count; ++i)
                 {
-                    if (markLines1[i].Index == 0)
+                    if (xMarkLines[i].Index == 0)
                     {
-                        drawingContext.DrawLine(pen1, markLines1[i].Pt1, markLines1[i].Pt2);
+                        drawingContext.DrawLine(blackPen, xMarkLines[i].Pt1, xMarkLines[i].Pt2);
                     }
                     else
                     {
-                        drawingContext.DrawLine(pen2, markLines1[i].Pt1, markLines1[i].Pt2);
+                        drawingContext.DrawLine(redDashedPen, xMarkLines[i].Pt1, xMarkLines[i].Pt2);
                     }
 
                     // Each label is rotated about its own anchor to match the view rotation. Every
                     // Push must be followed by the Pop below.
-                    drawingContext.PushTransform(new RotateTransform(RotateAngle, markLines1[i].LbPoint.X, markLines1[i].LbPoint.Y));
+                    drawingContext.PushTransform(new RotateTransform(RotateAngle, xMarkLines[i].LbPoint.X, xMarkLines[i].LbPoint.Y));
 
-                    FormattedText ftxt = new FormattedText(markLines1[i].MarkValue.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, 16, Brushes.Black);
-                    drawingContext.DrawText(ftxt, markLines1[i].LbPoint);
+                    FormattedText ftxt = new FormattedText(xMarkLines[i].MarkValue.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, 16, Brushes.Black);
+                    drawingContext.DrawText(ftxt, xMarkLines[i].LbPoint);
 
                     drawingContext.Pop();
                 }
 
-                List<MarkLine> markLines2 = markLines["Y"];
-                for (int i = 0; i < markLines2.Count; ++i)
+                List<MarkLine> yMarkLines = markLines["Y"];
+                for (int i = 0; i < yMarkLines.Count; ++i)
                 {
-                    if (markLines2[i].Index == 0)
+                    if (yMarkLines[i].Index == 0)
                     {
-                        drawingContext.DrawLine(pen1, markLines2[i].Pt1, markLines2[i].Pt2);
+                        drawingContext.DrawLine(blackPen, yMarkLines[i].Pt1, yMarkLines[i].Pt2);
                     }
                     else
                     {
-                        drawingContext.DrawLine(pen2, markLines2[i].Pt1, markLines2[i].Pt2);
+                        drawingContext.DrawLine(redDashedPen, yMarkLines[i].Pt1, yMarkLines[i].Pt2);
                     }
 
-                    drawingContext.PushTransform(new RotateTransform(RotateAngle, markLines2[i].LbPoint.X, markLines2[i].LbPoint.Y));
+                    drawingContext.PushTransform(new RotateTransform(RotateAngle, yMarkLines[i].LbPoint.X, yMarkLines[i].LbPoint.Y));
 
-                    FormattedText ftxt = new FormattedText(markLines2[i].MarkValue.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, 16, Brushes.Black);
-                    drawingContext.DrawText(ftxt, markLines2[i].LbPoint);
+                    FormattedText ftxt = new FormattedText(yMarkLines[i].MarkValue.ToString(), System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, 16, Brushes.Black);
+                    drawingContext.DrawText(ftxt, yMarkLines[i].LbPoint);
 
                     drawingContext.Pop();
                 }
@@ -978,7 +978,7 @@ namespace CaltaRix
         {
             if (markLines != null)
             {
-                List<MarkLine> markLines1 = markLines["X"];
+                List<MarkLine> xMarkLines = markLines["X"];
                 double strokeThickness = 0;
                 System.Windows.Media.Brush stroke;
 
@@ -988,18 +988,18 @@ namespace CaltaRix
                 Line line;
                 TextBlock tb;
                 int stepIndex = 0;
-                for (int i = 0; i < markLines1.Count; ++i)
+                for (int i = 0; i < xMarkLines.Count; ++i)
                 {
-                    if (markLines1[i].Index == 0)
+                    if (xMarkLines[i].Index == 0)
                     {
                         strokeThickness = 2;
                         stroke = Brushes.Black;
                         line = new Line
                         {
-                            X1 = markLines1[i].Pt1.X,
-                            X2 = markLines1[i].Pt2.X,
-                            Y1 = markLines1[i].Pt1.Y,
-                            Y2 = markLines1[i].Pt2.Y,
+                            X1 = xMarkLines[i].Pt1.X,
+                            X2 = xMarkLines[i].Pt2.X,
+                            Y1 = xMarkLines[i].Pt1.Y,
+                            Y2 = xMarkLines[i].Pt2.Y,
                             Stroke = stroke,
                             StrokeThickness = strokeThickness,
                             Focusable = false,
@@ -1012,10 +1012,10 @@ namespace CaltaRix
                         stroke = Brushes.Red;
                         line = new Line
                         {
-                            X1 = markLines1[i].Pt1.X,
-                            X2 = markLines1[i].Pt2.X,
-                            Y1 = markLines1[i].Pt1.Y,
-                            Y2 = markLines1[i].Pt2.Y,
+                            X1 = xMarkLines[i].Pt1.X,
+                            X2 = xMarkLines[i].Pt2.X,
+                            Y1 = xMarkLines[i].Pt1.Y,
+                            Y2 = xMarkLines[i].Pt2.Y,
                             Stroke = stroke,
                             StrokeThickness = strokeThickness,
                             StrokeDashArray = doubleCollection,
@@ -1028,7 +1028,7 @@ namespace CaltaRix
                     backCanvas.Children.Insert(stepIndex++, line);
 
                     // X labels are skipped for the Index 0 line, while Y labels are not.
-                    if (MathHelper.IsPointInBound(markLines1[i].LbPoint, RenderSize.Width, RenderSize.Height) && markLines1[i].Index != 0)
+                    if (MathHelper.IsPointInBound(xMarkLines[i].LbPoint, RenderSize.Width, RenderSize.Height) && xMarkLines[i].Index != 0)
                     {
                         tb = new TextBlock
                         {
@@ -1037,30 +1037,30 @@ namespace CaltaRix
                             FontWeight = FontWeights.ExtraBold,
                             FontStretch = FontStretches.Condensed,
                             FontSize = 16,
-                            Text = markLines1[i].MarkValue.ToString(),
+                            Text = xMarkLines[i].MarkValue.ToString(),
                             RenderTransform = new RotateTransform(RotateAngle),
                             Focusable = false,
                             IsEnabled = false
                         };
-                        Canvas.SetLeft(tb, markLines1[i].LbPoint.X);
-                        Canvas.SetTop(tb, markLines1[i].LbPoint.Y);
+                        Canvas.SetLeft(tb, xMarkLines[i].LbPoint.X);
+                        Canvas.SetTop(tb, xMarkLines[i].LbPoint.Y);
                         backCanvas.Children.Insert(stepIndex++, tb);
                     }
                 }
 
-                List<MarkLine> markLines2 = markLines["Y"];
-                for (int i = 0; i < markLines2.Count; ++i)
+                List<MarkLine> yMarkLines = markLines["Y"];
+                for (int i = 0; i < yMarkLines.Count; ++i)
                 {
-                    if (markLines2[i].Index == 0)
+                    if (yMarkLines[i].Index == 0)
                     {
                         strokeThickness = 2;
                         stroke = Brushes.Black;
                         line = new Line
                         {
-                            X1 = markLines2[i].Pt1.X,
-                            X2 = markLines2[i].Pt2.X,
-                            Y1 = markLines2[i].Pt1.Y,
-                            Y2 = markLines2[i].Pt2.Y,
+                            X1 = yMarkLines[i].Pt1.X,
+                            X2 = yMarkLines[i].Pt2.X,
+                            Y1 = yMarkLines[i].Pt1.Y,
+                            Y2 = yMarkLines[i].Pt2.Y,
                             Stroke = stroke,
                             StrokeThickness = strokeThickness,
                             Focusable = false,
@@ -1073,10 +1073,10 @@ namespace CaltaRix
                         stroke = Brushes.Red;
                         line = new Line
                         {
-                            X1 = markLines2[i].Pt1.X,
-                            X2 = markLines2[i].Pt2.X,
-                            Y1 = markLines2[i].Pt1.Y,
-                            Y2 = markLines2[i].Pt2.Y,
+                            X1 = yMarkLines[i].Pt1.X,
+                            X2 = yMarkLines[i].Pt2.X,
+                            Y1 = yMarkLines[i].Pt1.Y,
+                            Y2 = yMarkLines[i].Pt2.Y,
                             Stroke = stroke,
                             StrokeThickness = strokeThickness,
                             StrokeDashArray = doubleCollection,
@@ -1086,7 +1086,7 @@ namespace CaltaRix
                     }
                     backCanvas.Children.Insert(stepIndex++, line);
 
-                    if (MathHelper.IsPointInBound(markLines2[i].LbPoint, RenderSize.Width, RenderSize.Height))
+                    if (MathHelper.IsPointInBound(yMarkLines[i].LbPoint, RenderSize.Width, RenderSize.Height))
                     {
                         tb = new TextBlock
                         {
@@ -1095,13 +1095,13 @@ namespace CaltaRix
                             FontWeight = FontWeights.ExtraBold,
                             FontStretch = FontStretches.Condensed,
                             FontSize = 16,
-                            Text = markLines2[i].MarkValue.ToString(),
+                            Text = yMarkLines[i].MarkValue.ToString(),
                             RenderTransform = new RotateTransform(RotateAngle),
                             Focusable = false,
                             IsEnabled = false
                         };
-                        Canvas.SetLeft(tb, markLines2[i].LbPoint.X);
-                        Canvas.SetTop(tb, markLines2[i].LbPoint.Y);
+                        Canvas.SetLeft(tb, yMarkLines[i].LbPoint.X);
+                        Canvas.SetTop(tb, yMarkLines[i].LbPoint.Y);
                         backCanvas.Children.Insert(stepIndex++, tb);
                     }
                 }
@@ -1256,20 +1256,20 @@ namespace CaltaRix
                 Point origin = Origin;
                 double angle = RotateAngle;
                 double scale = Scale;
-                Ellipse e1;
+                Ellipse ellipse;
                 Point point;
 
                 if (drawMode == 0)
                 {
                     for (int i = 0; i < pointCount; ++i)
                     {
-                        e1 = scanPoints[i];
+                        ellipse = scanPoints[i];
                         point = scanPointInfos[i].Point.PhysicPointToScreenPoint(origin, angle, scale);
                         // Dots are hidden for empty (0,0) readings and for points that fall
                         // outside the control.
                         if (scanPointInfos[i].Point == new Point() || point.X > RenderSize.Width || point.X < 0 || point.Y < 0 || point.Y > RenderSize.Height)
                         {
-                            e1.Visibility = Visibility.Hidden;
+                            ellipse.Visibility = Visibility.Hidden;
                             continue;
                         }
                         else
@@ -1279,11 +1279,11 @@ namespace CaltaRix
                             point.X -= srnPointRadius;
                             point.Y -= srnPointRadius;
 
-                            e1.Fill = DrawTools.Brushes[scanPointInfos[i].RevisedIntensity];
+                            ellipse.Fill = DrawTools.Brushes[scanPointInfos[i].RevisedIntensity];
 
-                            Canvas.SetLeft(e1, point.X);
-                            Canvas.SetTop(e1, point.Y);
-                            e1.Visibility = Visibility.Visible;
+                            Canvas.SetLeft(ellipse, point.X);
+                            Canvas.SetTop(ellipse, point.Y);
+                            ellipse.Visibility = Visibility.Visible;
                         }
                     }
                 }
@@ -1506,7 +1506,7 @@ namespace CaltaRix
         private void SelectPoints(Rect rect)
         {
             selectAidPoints.Clear();
-            Point[] firstCrossPointsOrigin = fieldSet.GetFieldDefinedPoints(fieldIndex);
+            Point[] definedPoints = fieldSet.GetFieldDefinedPoints(fieldIndex);
             int[] distances = fieldSet.GetFieldDefinedDistances(fieldIndex);
 
             AidPoint aidPoint;
@@ -1514,9 +1514,9 @@ namespace CaltaRix
             Point defaultPt = new Point();
             for (int i = 0; i < App.PointCount; ++i)
             {
-                if(firstCrossPointsOrigin[i] != defaultPt)
+                if(definedPoints[i] != defaultPt)
                 {
-                    if (rect.Contains(firstCrossPointsOrigin[i]))
+                    if (rect.Contains(definedPoints[i]))
                     {
                         angle = i * App.AngleResolution + App.StartAngle;
 
@@ -1524,7 +1524,7 @@ namespace CaltaRix
                         aidPoint.Index = i;
                         aidPoint.Angle = angle;
                         aidPoint.RadialDistance = distances[i];
-                        aidPoint.Point = firstCrossPointsOrigin[i];
+                        aidPoint.Point = definedPoints[i];
                         selectAidPoints.Add(aidPoint);
                     }
                 }
@@ -1542,7 +1542,7 @@ namespace CaltaRix
         /// </summary>
         private void FindSelectPointUpDownLimitPoints()
         {
-            Point[] firstCrossPointsOrigin = fieldSet.GetFieldDefinedPoints(fieldIndex);
+            Point[] definedPoints = fieldSet.GetFieldDefinedPoints(fieldIndex);
             int[] distances = fieldSet.GetFieldDefinedDistances(fieldIndex);
 
             AidPoint aidPoint;
@@ -1557,11 +1557,11 @@ namespace CaltaRix
                     // follow it while the whole group moves.
                     for (int j = selectAidPoints[i].Index - 1; j >= 0; --j)
                     {
-                        if (firstCrossPointsOrigin[j] != defaultPt)
+                        if (definedPoints[j] != defaultPt)
                         {
                             for (int k = 0; k < selectAidPoints.Count; ++k)
                             {
-                                if (selectAidPoints[k].Point == firstCrossPointsOrigin[j])
+                                if (selectAidPoints[k].Point == definedPoints[j])
                                 {
                                     selectAidPoints[i].DownLimitAidPoint = selectAidPoints[k];
                                     break;
@@ -1574,7 +1574,7 @@ namespace CaltaRix
                                 aidPoint.Index = j;
                                 aidPoint.Angle = angle;
                                 aidPoint.RadialDistance = distances[j];
-                                aidPoint.Point = firstCrossPointsOrigin[j];
+                                aidPoint.Point = definedPoints[j];
                                 selectAidPoints[i].DownLimitAidPoint = aidPoint;
                             }
                             break;
@@ -1595,11 +1595,11 @@ namespace CaltaRix
 
                     for (int j = selectAidPoints[i].Index + 1; j < App.PointCount; ++j)
                     {
-                        if (firstCrossPointsOrigin[j] != defaultPt)
+                        if (definedPoints[j] != defaultPt)
                         {
                             for (int k = 0; k < selectAidPoints.Count; ++k)
                             {
-                                if (selectAidPoints[k].Point == firstCrossPointsOrigin[j])
+                                if (selectAidPoints[k].Point == definedPoints[j])
                                 {
                                     selectAidPoints[i].UpLimitAidPoint = selectAidPoints[k];
                                     break;
@@ -1612,7 +1612,7 @@ namespace CaltaRix
                                 aidPoint.Index = j;
                                 aidPoint.Angle = angle;
                                 aidPoint.RadialDistance = distances[j];
-                                aidPoint.Point = firstCrossPointsOrigin[j];
+                                aidPoint.Point = definedPoints[j];
                                 selectAidPoints[i].UpLimitAidPoint = aidPoint;
                             }
                             break;
@@ -1699,13 +1699,13 @@ namespace CaltaRix
         /// </summary>
         private void UpdateDottedLines()
         {
-            Point[] firstCrossPointOrigin = fieldSet.GetFieldDefinedPoints(fieldIndex);
+            Point[] definedPoints = fieldSet.GetFieldDefinedPoints(fieldIndex);
             Point defaultPt = new Point(0, 0);
 
             // Reference points are searched only within (int)(180 / App.AngleResolution) indices
             // of the dragged end. A neighbour further away than that becomes an empty AidPoint.
-            int num90Degree = (int)(180 / App.AngleResolution);
-            if (Math.Abs(startPoint.Index - endPoint.Index) < num90Degree)
+            int halfTurnIndexCount = (int)(180 / App.AngleResolution);
+            if (Math.Abs(startPoint.Index - endPoint.Index) < halfTurnIndexCount)
             {
                 // The start is below the end: the start itself is the right reference, and the
                 // left reference is the next defined point above the end.
@@ -1715,13 +1715,13 @@ namespace CaltaRix
                     int i = endPoint.Index + 1;
                     for (; i < App.PointCount; ++i)
                     {
-                        if (firstCrossPointOrigin[i] != defaultPt)
+                        if (definedPoints[i] != defaultPt)
                         {
                             break;
                         }
                     }
 
-                    if (i == App.PointCount || (i - endPoint.Index) >= num90Degree)
+                    if (i == App.PointCount || (i - endPoint.Index) >= halfTurnIndexCount)
                     {
                         leftPoint = new AidPoint();
                     }
@@ -1730,8 +1730,8 @@ namespace CaltaRix
                         leftPoint = new AidPoint();
                         leftPoint.Index = i;
                         leftPoint.Angle = i * App.AngleResolution + App.StartAngle;
-                        leftPoint.RadialDistance = firstCrossPointOrigin[i].GetRadialDistanceOfPoint();
-                        leftPoint.Point = firstCrossPointOrigin[i];
+                        leftPoint.RadialDistance = definedPoints[i].GetRadialDistanceOfPoint();
+                        leftPoint.Point = definedPoints[i];
                     }
                 }
                 else if (startPoint.Index == endPoint.Index)
@@ -1740,13 +1740,13 @@ namespace CaltaRix
                     int i = startPoint.Index - 1;
                     for (; i >= 0; --i)
                     {
-                        if (firstCrossPointOrigin[i] != defaultPt)
+                        if (definedPoints[i] != defaultPt)
                         {
                             break;
                         }
                     }
 
-                    if (i == -1 || (startPoint.Index - i) >= num90Degree)
+                    if (i == -1 || (startPoint.Index - i) >= halfTurnIndexCount)
                     {
                         rightPoint = new AidPoint();
                     }
@@ -1755,20 +1755,20 @@ namespace CaltaRix
                         rightPoint = new AidPoint();
                         rightPoint.Index = i;
                         rightPoint.Angle = i * App.AngleResolution + App.StartAngle;
-                        rightPoint.RadialDistance = firstCrossPointOrigin[i].GetRadialDistanceOfPoint();
-                        rightPoint.Point = firstCrossPointOrigin[i];
+                        rightPoint.RadialDistance = definedPoints[i].GetRadialDistanceOfPoint();
+                        rightPoint.Point = definedPoints[i];
                     }
 
                     int j = endPoint.Index + 1;
                     for (; j < App.PointCount; ++j)
                     {
-                        if (firstCrossPointOrigin[j] != defaultPt)
+                        if (definedPoints[j] != defaultPt)
                         {
                             break;
                         }
                     }
 
-                    if (j == App.PointCount || (j - endPoint.Index) >= num90Degree)
+                    if (j == App.PointCount || (j - endPoint.Index) >= halfTurnIndexCount)
                     {
                         leftPoint = new AidPoint();
                     }
@@ -1777,8 +1777,8 @@ namespace CaltaRix
                         leftPoint = new AidPoint();
                         leftPoint.Index = j;
                         leftPoint.Angle = j * App.AngleResolution + App.StartAngle;
-                        leftPoint.RadialDistance = firstCrossPointOrigin[j].GetRadialDistanceOfPoint();
-                        leftPoint.Point = firstCrossPointOrigin[j];
+                        leftPoint.RadialDistance = definedPoints[j].GetRadialDistanceOfPoint();
+                        leftPoint.Point = definedPoints[j];
                     }
                 }
                 else
@@ -1788,13 +1788,13 @@ namespace CaltaRix
                     int i = endPoint.Index - 1;
                     for (; i >= 0; --i)
                     {
-                        if (firstCrossPointOrigin[i] != defaultPt)
+                        if (definedPoints[i] != defaultPt)
                         {
                             break;
                         }
                     }
 
-                    if (i == -1 || (endPoint.Index - i) >= num90Degree)
+                    if (i == -1 || (endPoint.Index - i) >= halfTurnIndexCount)
                     {
                         rightPoint = new AidPoint();
                     }
@@ -1803,8 +1803,8 @@ namespace CaltaRix
                         rightPoint = new AidPoint();
                         rightPoint.Index = i;
                         rightPoint.Angle = i * App.AngleResolution + App.StartAngle;
-                        rightPoint.RadialDistance = firstCrossPointOrigin[i].GetRadialDistanceOfPoint();
-                        rightPoint.Point = firstCrossPointOrigin[i];
+                        rightPoint.RadialDistance = definedPoints[i].GetRadialDistanceOfPoint();
+                        rightPoint.Point = definedPoints[i];
                     }
                 }
             }
@@ -1818,13 +1818,13 @@ namespace CaltaRix
                     int j = endPoint.Index - 1;
                     for (; j > startPoint.Index; --j)
                     {
-                        if (firstCrossPointOrigin[j] != defaultPt)
+                        if (definedPoints[j] != defaultPt)
                         {
                             break;
                         }
                     }
 
-                    if ((endPoint.Index - j) >= num90Degree)
+                    if ((endPoint.Index - j) >= halfTurnIndexCount)
                     {
                         rightPoint = new AidPoint();
                     }
@@ -1833,15 +1833,15 @@ namespace CaltaRix
                         rightPoint = new AidPoint();
                         rightPoint.Index = j;
                         rightPoint.Angle = j * App.AngleResolution + App.StartAngle;
-                        rightPoint.RadialDistance = firstCrossPointOrigin[j].GetRadialDistanceOfPoint();
-                        rightPoint.Point = firstCrossPointOrigin[j];
+                        rightPoint.RadialDistance = definedPoints[j].GetRadialDistanceOfPoint();
+                        rightPoint.Point = definedPoints[j];
                     }
 
                     //找左侧参考点
                     int i = endPoint.Index + 1;
                     for (; i < App.PointCount; ++i)
                     {
-                        if (firstCrossPointOrigin[i] != defaultPt)
+                        if (definedPoints[i] != defaultPt)
                         {
                             break;
                         }
@@ -1856,8 +1856,8 @@ namespace CaltaRix
                         leftPoint = new AidPoint();
                         leftPoint.Index = i;
                         leftPoint.Angle = i * App.AngleResolution + App.StartAngle;
-                        leftPoint.RadialDistance = firstCrossPointOrigin[i].GetRadialDistanceOfPoint();
-                        leftPoint.Point = firstCrossPointOrigin[i];
+                        leftPoint.RadialDistance = definedPoints[i].GetRadialDistanceOfPoint();
+                        leftPoint.Point = definedPoints[i];
                     }
                 }
                 else
@@ -1866,7 +1866,7 @@ namespace CaltaRix
                     int j = endPoint.Index - 1;
                     for (; j >= 0; --j)
                     {
-                        if (firstCrossPointOrigin[j] != defaultPt)
+                        if (definedPoints[j] != defaultPt)
                         {
                             break;
                         }
@@ -1881,20 +1881,20 @@ namespace CaltaRix
                         rightPoint = new AidPoint();
                         rightPoint.Index = j;
                         rightPoint.Angle = j * App.AngleResolution + App.StartAngle;
-                        rightPoint.RadialDistance = firstCrossPointOrigin[j].GetRadialDistanceOfPoint();
-                        rightPoint.Point = firstCrossPointOrigin[j];
+                        rightPoint.RadialDistance = definedPoints[j].GetRadialDistanceOfPoint();
+                        rightPoint.Point = definedPoints[j];
                     }
 
                     int i = endPoint.Index + 1;
                     for (; i < startPoint.Index; ++i)
                     {
-                        if (firstCrossPointOrigin[i] != defaultPt)
+                        if (definedPoints[i] != defaultPt)
                         {
                             break;
                         }
                     }
 
-                    if ((i - endPoint.Index) >= num90Degree)
+                    if ((i - endPoint.Index) >= halfTurnIndexCount)
                     {
                         leftPoint = new AidPoint();
                     }
@@ -1903,8 +1903,8 @@ namespace CaltaRix
                         leftPoint = new AidPoint();
                         leftPoint.Index = i;
                         leftPoint.Angle = i * App.AngleResolution + App.StartAngle;
-                        leftPoint.RadialDistance = firstCrossPointOrigin[i].GetRadialDistanceOfPoint();
-                        leftPoint.Point = firstCrossPointOrigin[i];
+                        leftPoint.RadialDistance = definedPoints[i].GetRadialDistanceOfPoint();
+                        leftPoint.Point = definedPoints[i];
                     }
                 }
             }

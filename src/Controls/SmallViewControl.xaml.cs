@@ -246,7 +246,7 @@ namespace CaltaRix.Controls
 
             Point[] points;//每个角度对应的定义点
             Point zero = new Point(0, 0);
-            int startIndex = -1;
+            int lastDefinedIndex = -1;
 
             if (fieldSet == null)
             {
@@ -270,18 +270,18 @@ namespace CaltaRix.Controls
                 {
                     if (points[i] != zero)
                     {
-                        if (startIndex == -1)
+                        if (lastDefinedIndex == -1)
                         {
-                            startIndex = i;
+                            lastDefinedIndex = i;
                         }
                         // Example: with an angle resolution of 0.5, the limit is 360 indices.
-                        if (i - startIndex > (int)(180/CaltaRix.App.AngleResolution))
+                        if (i - lastDefinedIndex > (int)(180/CaltaRix.App.AngleResolution))
                         {//比雷达角度分辨率所需的连贯线段数大太多,视为不连续点,起始一个新的图形区域
                             ctx.BeginFigure(origin, true, true);
                         }
                         Point np = MathHelper.PhysicPointToScreenPoint(points[i], origin, 0, scale);
                         ctx.LineTo(np, true, true);
-                        startIndex = i;
+                        lastDefinedIndex = i;
                     }
                 }
                 ctx.Close();
