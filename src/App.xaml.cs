@@ -50,17 +50,17 @@ namespace CaltaRix
             if (regRoot.GetValue("ModelNumber") == null)
                 regRoot.SetValue("ModelNumber", "YB27-15CE", RegistryValueKind.String);
             string startPage = (string)regRoot.GetValue("StartPage", "True");
-            string SucModelNumber = (string)regRoot.GetValue("ModelNumber", "YB27-15CE");
+            string storedModelNumber = (string)regRoot.GetValue("ModelNumber", "YB27-15CE");
             // A stored model that is not in ModelNumbers falls back to the first entry.
-            if(!IsValidModelNumber(SucModelNumber))
-                SucModelNumber = ModelNumbers[0];
+            if(!IsValidModelNumber(storedModelNumber))
+                storedModelNumber = ModelNumbers[0];
             if (startPage == "True")
                 DisplayStartWin = true;
             else
                 DisplayStartWin = false;
             if (DisplayStartWin)
             {
-                StartWindow dlg = new StartWindow(true, SucModelNumber);
+                StartWindow dlg = new StartWindow(true, storedModelNumber);
                 if (dlg.ShowDialog().Value)
                 {
                     ModelNumber = dlg.cmbModelNumbers.SelectedValue.ToString();
@@ -76,7 +76,7 @@ namespace CaltaRix
             }
             else
             {
-                ModelNumber = SucModelNumber;
+                ModelNumber = storedModelNumber;
             }
             // Both keys are closed whichever branch ran, including after Shutdown.
             regPar.Close();
@@ -103,12 +103,12 @@ namespace CaltaRix
         }       
        
         // 获取型号信息
-        public static ModelNumberPar GetModelNumberPar(string modelPar)
+        public static ModelNumberPar GetModelNumberPar(string modelNumber)
         {
             ModelNumberPar res = null;
             for (int i = 0; i < ModelNumberPars.Count; i++)
             {
-                if (ModelNumberPars[i].ModelNumber == modelPar)
+                if (ModelNumberPars[i].ModelNumber == modelNumber)
                 {
                     res = ModelNumberPars[i];
                     break;
@@ -118,26 +118,26 @@ namespace CaltaRix
             return res;
         }
         // 得到显示的型号
-        public static string GetDisplayModelNumber(string modelPar)
+        public static string GetDisplayModelNumber(string modelNumber)
         {
-            ModelNumberPar modelPart = null;
+            ModelNumberPar modelNumberPar = null;
             for (int i = 0; i < ModelNumberPars.Count; i++)
             {
-                if (ModelNumberPars[i].ModelNumber == modelPar)
+                if (ModelNumberPars[i].ModelNumber == modelNumber)
                 {
-                    modelPart = ModelNumberPars[i];
+                    modelNumberPar = ModelNumberPars[i];
                     break;
                 }
             }
             // Returns an empty string when the model is not listed.
-            return modelPart == null ? "" : modelPart.DiplayModelNumber;
+            return modelNumberPar == null ? "" : modelNumberPar.DiplayModelNumber;
         }
-        public static bool IsValidModelNumber(string modelPar)
+        public static bool IsValidModelNumber(string modelNumber)
         {
             for (int i = 0; i < ModelNumbers.Count; i++)
             {
                 // Exact, case-sensitive comparison.
-                if (ModelNumbers[i] == modelPar)
+                if (ModelNumbers[i] == modelNumber)
                     return true;
             }
             return false;

@@ -370,7 +370,7 @@ namespace CaltaRix.Models
             Point[] allPoints = GetFieldAllPoints(fieldIndex);
 
             double angle;
-            double r = endAidPoint.RadialDistance;
+            int r = endAidPoint.RadialDistance;
             // Reused across steps; Point is a value type, so each array slot receives its own
             // copy.
             Point newPoint = new Point();
@@ -384,10 +384,10 @@ namespace CaltaRix.Models
                     newPoint.X = r * Math.Cos(angle * Math.PI / 180.0);
                     newPoint.Y = r * Math.Sin(angle * Math.PI / 180.0);
 
-                    definedDistances[i] = (int)r;
+                    definedDistances[i] = r;
                     definedPoints[i] = newPoint;
 
-                    allDistances[i] = (int)r;
+                    allDistances[i] = r;
                     allPoints[i] = newPoint;
                 }
             }
@@ -402,10 +402,10 @@ namespace CaltaRix.Models
                     newPoint.X = r * Math.Cos(angle * Math.PI / 180.0);
                     newPoint.Y = r * Math.Sin(angle * Math.PI / 180.0);
 
-                    definedDistances[i] = (int)r;
+                    definedDistances[i] = r;
                     definedPoints[i] = newPoint;
 
-                    allDistances[i] = (int)r;
+                    allDistances[i] = r;
                     allPoints[i] = newPoint;
                 }
 
@@ -415,10 +415,10 @@ namespace CaltaRix.Models
                     newPoint.X = r * Math.Cos(angle * Math.PI / 180.0);
                     newPoint.Y = r * Math.Sin(angle * Math.PI / 180.0);
 
-                    definedDistances[i] = (int)r;
+                    definedDistances[i] = r;
                     definedPoints[i] = newPoint;
 
-                    allDistances[i] = (int)r;
+                    allDistances[i] = r;
                     allPoints[i] = newPoint;
                 }
             }
@@ -493,10 +493,10 @@ namespace CaltaRix.Models
             AidPoint startAidPoint = new AidPoint();
             AidPoint endAidPoint = new AidPoint();
             Point zeroPoint = new Point(0, 0);
-            Point avePoint;
+            Point chordPoint;
             Point originPoint = new Point(0, 0);
             double angle;
-            int R;
+            int radialDistance;
 
             //先用已有点计算点列
             for (int i = 0; i < App.PointCount; i++)
@@ -537,16 +537,16 @@ namespace CaltaRix.Models
                                 angle = j * App.AngleResolution + App.StartAngle;
 
                                 //2.a 通过两直线交点计算填充位置中间点
-                                avePoint = MathHelper.CalcTwoLineIntersectionPointByAPPP(angle, originPoint, startAidPoint.Point, endAidPoint.Point);
+                                chordPoint = MathHelper.CalcTwoLineIntersectionPointByAPPP(angle, originPoint, startAidPoint.Point, endAidPoint.Point);
 
                                 // Each filled step lies where the ray from the origin at that
                                 // step's angle meets the straight chord from start to end. The
                                 // span is drawn as a straight edge in the plane, not as a blend of
                                 // the two radii.
-                                R = MathHelper.GetRadialDistanceOfPoint(avePoint);
+                                radialDistance = MathHelper.GetRadialDistanceOfPoint(chordPoint);
 
-                                allDistances[j] = R;
-                                allPoints[j] = avePoint;
+                                allDistances[j] = radialDistance;
+                                allPoints[j] = chordPoint;
                             }
                         }
                         // This set point becomes the start of the next span, even when the gap was

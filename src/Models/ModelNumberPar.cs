@@ -21,10 +21,10 @@ namespace CaltaRix.Models
             set { diplayModelNumber = value; }
         }
 
-        public ModelNumberPar(string modelPar, string displayPar)
+        public ModelNumberPar(string modelNumber, string displayModelNumber)
         {
-            this.ModelNumber = modelPar;
-            this.DiplayModelNumber = displayPar;
+            this.ModelNumber = modelNumber;
+            this.DiplayModelNumber = displayModelNumber;
         }
     }
 }

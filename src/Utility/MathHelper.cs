@@ -44,10 +44,10 @@ namespace CaltaRix.Utility
         //点到直线的距离，直线方程Ax+By+C=0
         public static double CalcPointToLineDistance(System.Windows.Point point, Point ptOnLine, double angle)
         {
-            double angleA = Math.Tan((angle/180)*Math.PI);
+            double slope = Math.Tan((angle/180)*Math.PI);
             double A, B, C;
             double distance;
-            if(angleA == double.PositiveInfinity || angleA == double.NegativeInfinity)
+            if(slope == double.PositiveInfinity || slope == double.NegativeInfinity)
             {
                 distance = Math.Abs(point.X - ptOnLine.X);
             }
@@ -56,9 +56,9 @@ namespace CaltaRix.Utility
                 // The line y - y0 = k(x - x0) is written as k x - y + (y0 - k x0) = 0. Through
                 // (0,2) at 45 degrees, A = 1, B = -1 and C = 2, so the distance from (0,0) is
                 // about 1.414.
-                A = angleA;
+                A = slope;
                 B = -1;
-                C = ptOnLine.Y - angleA * ptOnLine.X;
+                C = ptOnLine.Y - slope * ptOnLine.X;
                 distance = Math.Abs(A * point.X + B * point.Y + C) / Math.Sqrt(A * A + B * B);
             }           
             return distance;
@@ -362,10 +362,10 @@ namespace CaltaRix.Utility
             AidPoint aidPoint = new AidPoint();
             int index = GetAngleIndexOfPhysicPoint(phyPoint, angularResolution, startAngle);
             double angle = index * angularResolution + startAngle;
-            double distance = GetRadialDistanceOfPoint(phyPoint);            
+            int distance = GetRadialDistanceOfPoint(phyPoint);            
             aidPoint.Index = index;
             aidPoint.Angle = angle;
-            aidPoint.RadialDistance = (int)distance;
+            aidPoint.RadialDistance = distance;
             aidPoint.UpdatePoint();
             return aidPoint;
         }
@@ -436,12 +436,10 @@ namespace CaltaRix.Utility
                     }
                     else
                     {
-                        // The local named y holds the x coordinate and x holds the y coordinate,
-                        // so new Point(y, x) is (x, y). Coordinates pass through Convert.ToSingle
-                        // and keep only float precision.
-                        double y = (line2Point.Y - line1Point.Y + k1 * line1Point.X - k2 * line2Point.X) / (k1 - k2);
-                        double x = (k1 * line2Point.Y - k1 * k2 * line2Point.X + k1 * k2 * line1Point.X - k2 * line1Point.Y) / (k1 - k2);
-                        return new Point(Convert.ToSingle(y), Convert.ToSingle(x));
+                        // Coordinates pass through Convert.ToSingle and keep only float precision.
+                        double x = (line2Point.Y - line1Point.Y + k1 * line1Point.X - k2 * line2Point.X) / (k1 - k2);
+                        double y = (k1 * line2Point.Y - k1 * k2 * line2Point.X + k1 * k2 * line1Point.X - k2 * line1Point.Y) / (k1 - k2);
+                        return new Point(Convert.ToSingle(x), Convert.ToSingle(y));
                     }
                 }
             }
@@ -479,12 +477,11 @@ namespace CaltaRix.Utility
                     }
                     else
                     {
-                        // Same swapped local names as the angle overload. For k1 = 2 through (0,0)
-                        // and k2 = 0 through (0,4), the local "y" is 2 and the local "x" is 4,
+                        // For k1 = 2 through (0,0) and k2 = 0 through (0,4), x is 2 and y is 4,
                         // giving the point (2,4).
-                        double y = (line2Point.Y - line1Point.Y + k1 * line1Point.X - k2 * line2Point.X) / (k1 - k2);
-                        double x = (k1 * line2Point.Y - k1 * k2 * line2Point.X + k1 * k2 * line1Point.X - k2 * line1Point.Y) / (k1 - k2);
-                        return new Point(Convert.ToSingle(y), Convert.ToSingle(x));
+                        double x = (line2Point.Y - line1Point.Y + k1 * line1Point.X - k2 * line2Point.X) / (k1 - k2);
+                        double y = (k1 * line2Point.Y - k1 * k2 * line2Point.X + k1 * k2 * line1Point.X - k2 * line1Point.Y) / (k1 - k2);
+                        return new Point(Convert.ToSingle(x), Convert.ToSingle(y));
                     }
                 }
             }
@@ -1004,12 +1001,12 @@ namespace CaltaRix.Utility
                     // 0, x = ±5.
                     double b = -k * linePoint.X + linePoint.Y;
                     //根据直线方程和圆的方程很容易推出下列一元二次方程的解。
-                    double changeX = circleCenter.X;
-                    double changeY = circleCenter.Y;
+                    double cx = circleCenter.X;
+                    double cy = circleCenter.Y;
 
                     double a = 1 + k * k;
-                    double bb = 2 * k * (b - changeY) - 2 * changeX;
-                    double c = changeX * changeX + (b - changeY) * (b - changeY) - radius * radius;
+                    double bb = 2 * k * (b - cy) - 2 * cx;
+                    double c = cx * cx + (b - cy) * (b - cy) - radius * radius;
                     //(-b +- Math.Sqrt(b*b-4ac))/2a           x对应的解
                     double x1 = (-bb - Math.Sqrt((bb * bb) - 4 * a * c)) / (2 * a);
                     double x2 = (-bb + Math.Sqrt((bb * bb) - 4 * a * c)) / (2 * a);

@@ -20,16 +20,16 @@ namespace CaltaRix.Tests
 
         private static SamplePointsModel ReadBack(int[] times, int endWidth, int maxWidth, bool corrupt)
         {
-            byte[] head = new byte[8 + times.Length * 2];
-            head[0] = (byte)times.Length; head[2] = 0x55; head[3] = 0xAA;
-            head[4] = (byte)maxWidth; head[5] = (byte)(maxWidth >> 8);
-            head[6] = (byte)endWidth; head[7] = (byte)(endWidth >> 8);
+            byte[] frame = new byte[8 + times.Length * 2];
+            frame[0] = (byte)times.Length; frame[2] = 0x55; frame[3] = 0xAA;
+            frame[4] = (byte)maxWidth; frame[5] = (byte)(maxWidth >> 8);
+            frame[6] = (byte)endWidth; frame[7] = (byte)(endWidth >> 8);
             for (int i = 0; i < times.Length; i++)
             {
-                head[8 + 2 * i] = (byte)times[i];
-                head[9 + 2 * i] = (byte)(times[i] >> 8);
+                frame[8 + 2 * i] = (byte)times[i];
+                frame[9 + 2 * i] = (byte)(times[i] >> 8);
             }
-            byte[] check = DataCheck.DoCheckSum(head);
+            byte[] check = DataCheck.DoCheckSum(frame);
 
             SamplePointsModel model = new SamplePointsModel();
             model.Initialize();
